@@ -1,0 +1,12 @@
+using System;
+
+namespace Silver.Application
+{
+	[Serializable]
+	public class ControllerSessionState
+	{
+		public ControllerSessionState()
+		{
+		}
+	}
+}
