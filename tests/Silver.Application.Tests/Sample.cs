@@ -1,12 +1,16 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Microsoft.Data.SqlClient;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Silver.Application.Tests
 {
     /// <summary>
-    /// Copies of the sample application folder app/; the SQL Server stand-in keeps its databases in a
-    /// folder of this test run.
+    /// Copies of the sample application folder app/; the SQL Server stand-in keeps the databases of
+    /// each copy in a folder of its own (the tests run one at a time).
     /// </summary>
     internal static class Sample
     {
@@ -36,7 +40,34 @@ namespace Silver.Application.Tests
             return folder;
         }
 
-        public static string CopyApplication()
+        /// <summary>
+        /// A copy of app/ with its central database, and the databases of app/Database that are named
+        /// </summary>
+        public static string CopyApplication(params string[] databases)
+        {
+            Environment.SetEnvironmentVariable("SILVER_SQLSERVER_DATA", NewFolder());
+            string folder = CopyFiles();
+            CreateDatabase(folder, "SilverCentral");
+            foreach (string database in databases)
+            {
+                CreateDatabase(folder, database);
+            }
+            return folder;
+        }
+
+        public static void CreateDatabase(string folder, string database)
+        {
+            SqlConnection master = new SqlConnection("Server=localhost;database=master");
+            master.Open();
+            new SqlCommand("CREATE DATABASE [" + database + "]", master).ExecuteNonQuery();
+            master.Close();
+            SqlConnection connection = new SqlConnection("Server=localhost;database=" + database);
+            connection.Open();
+            new SqlCommand(File.ReadAllText(Path.Combine(folder, "Database", database + ".sql")), connection).ExecuteNonQuery();
+            connection.Close();
+        }
+
+        private static string CopyFiles()
         {
             string source = Path.Combine(Root, "app");
             string target = NewFolder();
