@@ -46,7 +46,7 @@ namespace Silver.Application
 
             try
             {
-                configurationDocument.Load(Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "xml", businessControllerConfigurationFile));
+                configurationDocument.Load(Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "Xml", businessControllerConfigurationFile));
                 IgnoreLegacyExactOnlineConfiguration();
 
                 string solutionName = configurationDocument.DocumentElement.SelectSingleNode("//SolutionSettings/SolutionName").InnerText;
@@ -75,7 +75,7 @@ namespace Silver.Application
             {
                 try
                 {
-                    configurationDocument.Load(Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "xml", businessControllerConfigurationFile));
+                    configurationDocument.Load(Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "Xml", businessControllerConfigurationFile));
                     IgnoreLegacyExactOnlineConfiguration();
 
                     string solutionName = configurationDocument.DocumentElement.SelectSingleNode("//SolutionSettings/SolutionName").InnerText;
@@ -155,7 +155,7 @@ namespace Silver.Application
 
 		public string ConfigurationPath
 		{
-			get { return Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "xml", this.businessControllerConfigurationFile); }
+			get { return Path.Combine(GlobalConfiguration.Instance.PhysicalApplicationPath, "Xml", this.businessControllerConfigurationFile); }
 		}
 
         public int ExternalBusinessEntitySecurityMax

@@ -13,17 +13,10 @@ using Silver.Configuration;
 using Silver.Models;
 using Silver.Models.Dashboard.Grid;
 using Silver.Models.Actions;
-using Silver.Models.Template;
-using Silver.Models.Template.Educatief;
-using Silver.Models.Template.Functionaris;
-using Silver.Models.Template.Mensen;
-using Silver.Models.Template.Organisaties;
 using Silver.Models.EditModel;
 using Silver.Resources;
 using Silver.Rules;
-using Silver.Rules.Interfaces;
 using Silver.Security;
-using Silver.Security.Interfaces;
 
 namespace Silver.Application
 {
@@ -330,7 +323,8 @@ namespace Silver.Application
                     {
                         logMsg = "Loading SilverSolution  " + solutionConfiguration.Name + " ConfigurationManager";
                         Console.WriteLine(logMsg);
-                        solution.ConfigurationManager.Load(store, solution.Configuration.BusinessControllersConfigurationFile);
+                        if (solution.ConfigurationManager.Load(store, solution.Configuration.BusinessControllersConfigurationFile))
+                            solution.LoadAccessControllerSettings(this.accessControllerNewFacade);
                         if(configuration.LocalUserDatabase)
                         {
                             logMsg = "Loading SilverSolution  " + solutionConfiguration.Name + " LicenseManagere";
