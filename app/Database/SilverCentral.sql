@@ -14,7 +14,7 @@ CREATE TABLE [dbo].[SilverDeployments] ([SolutionID] uniqueidentifier NOT NULL P
 INSERT INTO [dbo].[SilverInstances] ([InstanceID], [InstanceName], [PartnerID]) VALUES ('1EC83F0D-FEAA-4906-911F-99CB9A665566', 'Sample instance', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B');
 INSERT INTO [dbo].[SilverTemplates] ([TemplateID], [TemplateName], [PartnerID]) VALUES ('06536635-B75A-4A2F-9462-B02059BF8FB8', 'Starter', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B');
 INSERT INTO [dbo].[SilverSolutions] ([SolutionID], [SolutionName], [Realm], [PartnerID], [TemplateID], [SourceTemplateID], [Active], [Deleted]) VALUES
-    ('1A25B663-98E7-4A45-8D31-78EBBBFED58C', 'Demo', 'Demo', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B', NULL, NULL, 1, 0),
+    ('1A25B663-98E7-4A45-8D31-78EBBBFED58C', 'Demo', 'Demo', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B', '00000000-0000-0000-0000-000000000000', '00000000-0000-0000-0000-000000000000', 1, 0),
     ('740E22E8-105D-40CF-8A62-D0B49EB35279', 'Archive', 'Archive', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B', '06536635-B75A-4A2F-9462-B02059BF8FB8', '06536635-B75A-4A2F-9462-B02059BF8FB8', 0, 0),
     ('31FBEC0B-3ED9-40A7-A912-1E282DA5BF07', 'Starter', 'Starter', '2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B', NULL, NULL, 1, 0);
 INSERT INTO [dbo].[SilverAccessControllers] ([AccessControllerID], [Solution], [AccessControllerType], [BusinessController], [BusinessControllerLookupName], [IsDefault], [CheckProperty]) VALUES

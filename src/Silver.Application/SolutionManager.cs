@@ -97,10 +97,10 @@ namespace Silver.Application
             string sourceDir = Path.Combine(rootDirectory, "Templates", templateName);
             LogLine(deployLogDir, deployLogFile, false, "SourceDirectory set to " + sourceDir, false);
             // target
-            string xmlDir = Path.Combine(rootDirectory, "projects");
-            string reportDefinitionDir = Path.Combine(rootDirectory, "projects", "ReportDefinitions");
-            string expTemplateDir = Path.Combine(rootDirectory, "projects", solutionName, "ExportTemplates");
-            string prnTemplateDir = Path.Combine(rootDirectory, "projects", solutionName, "PrintingTemplates");
+            string xmlDir = Path.Combine(rootDirectory, "Xml");
+            string reportDefinitionDir = Path.Combine(rootDirectory, "Xml", "ReportDefinitions");
+            string expTemplateDir = Path.Combine(rootDirectory, "Xml", solutionName, "ExportTemplates");
+            string prnTemplateDir = Path.Combine(rootDirectory, "Xml", solutionName, "PrintingTemplates");
             string UXFilesDir = Path.Combine(rootDirectory, "Portal", "Solutions", solutionName);
             LogLine(deployLogDir, deployLogFile, false, "XmlDirectory set to " + xmlDir, false);
             LogLine(deployLogDir, deployLogFile, false, "ReportsDirectory set to " + reportDefinitionDir, false);
@@ -545,7 +545,7 @@ namespace Silver.Application
                                     foreach (XmlNode scriptNode in scriptNodes)
                                     {
                                         string fileName = scriptNode.Attributes["fileName"].Value;
-                                        string scriptText = System.IO.File.ReadAllText(sourceDir + "\\" + fileName);
+                                        string scriptText = System.IO.File.ReadAllText(Path.Combine(sourceDir, fileName));
                                         SqlCommand command = new SqlCommand(scriptText, connection);
                                         IEnumerable<String> commands = Regex.Split(scriptText, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                         bool fileSucceeded = true;

@@ -15,6 +15,7 @@ namespace Silver.Configuration
 
         private string basePath = "";
         private XmlDocument applicationDocument = new XmlDocument();
+        private XmlElement synchronizedDocumentElement = null;
         private List<SilverSolutionConfiguration> solutions = new List<SilverSolutionConfiguration>();
         private List<SilverThemeConfiguration> themes = new List<SilverThemeConfiguration>();
         private SilverUserManagement silverUserManagement = new SilverUserManagement();
@@ -47,10 +48,7 @@ namespace Silver.Configuration
                 {
                     silverUserManagement = new SilverUserManagement(nodUserManagement);
                 }
-                foreach (XmlNode nodSolution in nodApplication.SelectNodes("Solutions/Solution"))
-                {
-                    solutions.Add(LoadSolution(nodSolution));
-                }
+                SynchronizeWithDocument(null);
 
                 string themesPath = Path.Combine(basePath, "Xml", "SilverThemes.xml");
                 if (File.Exists(themesPath))
@@ -77,14 +75,7 @@ namespace Silver.Configuration
         public void SynchronizeSolutions()
         {
             applicationDocument.Load(ApplicationPath);
-            solutions.RemoveAll(p => FindSolutionNode(p.Name) == null);
-            foreach (XmlNode nodSolution in applicationDocument.SelectNodes("SilverApplication/Solutions/Solution"))
-            {
-                if (!solutions.Exists(p => p.Name == ConfigurationXml.Attribute(nodSolution, "name")))
-                {
-                    solutions.Add(LoadSolution(nodSolution));
-                }
-            }
+            SynchronizeWithDocument(null);
         }
 
         /// <summary>
@@ -93,16 +84,7 @@ namespace Silver.Configuration
         public void SynchronizeSolution(string solutionName)
         {
             applicationDocument.Load(ApplicationPath);
-            XmlNode nodSolution = FindSolutionNode(solutionName);
-            int index = solutions.FindIndex(p => p.Name == solutionName);
-            if (index >= 0)
-            {
-                solutions.RemoveAt(index);
-            }
-            if (nodSolution != null)
-            {
-                solutions.Insert(index >= 0 ? index : solutions.Count, LoadSolution(nodSolution));
-            }
+            SynchronizeWithDocument(solutionName);
         }
 
         /// <summary>
@@ -141,9 +123,19 @@ namespace Silver.Configuration
             get { return applicationDocument; }
         }
 
+        /// <summary>
+        /// The solutions; when the application document was loaded again, they follow it
+        /// </summary>
         public List<SilverSolutionConfiguration> Solutions
         {
-            get { return solutions; }
+            get
+            {
+                if (applicationDocument.DocumentElement != synchronizedDocumentElement)
+                {
+                    SynchronizeWithDocument(null);
+                }
+                return solutions;
+            }
         }
 
         public List<SilverThemeConfiguration> Themes
@@ -203,16 +195,22 @@ namespace Silver.Configuration
             return solution;
         }
 
-        private XmlNode FindSolutionNode(string solutionName)
+        /// <summary>
+        /// Makes the solutions those of the application document, in its order; existing configurations
+        /// are kept, but for the one to read again
+        /// </summary>
+        private void SynchronizeWithDocument(string reloadSolutionName)
         {
+            List<SilverSolutionConfiguration> synchronized = new List<SilverSolutionConfiguration>();
             foreach (XmlNode nodSolution in applicationDocument.SelectNodes("SilverApplication/Solutions/Solution"))
             {
-                if (ConfigurationXml.Attribute(nodSolution, "name") == solutionName)
-                {
-                    return nodSolution;
-                }
+                string name = ConfigurationXml.Attribute(nodSolution, "name");
+                SilverSolutionConfiguration solution = solutions.Find(p => p.Name == name);
+                synchronized.Add(solution == null || name == reloadSolutionName ? LoadSolution(nodSolution) : solution);
             }
-            return null;
+            solutions.Clear();
+            solutions.AddRange(synchronized);
+            synchronizedDocumentElement = applicationDocument.DocumentElement;
         }
 
         #endregion

@@ -55,6 +55,10 @@ namespace Silver.Security
 
         public string Decrypt(string value)
         {
+            if (value.Length == 0)
+            {
+                return "";
+            }
             byte[] data = Convert.FromBase64String(value);
             using (Aes aes = Aes.Create())
             {

@@ -23,7 +23,10 @@ namespace Silver.Application.Tests
             return new AccessControllerNewFacade(new AccessControllerCache(configuration, folder), configuration.ApplicationDocument, folder);
         }
 
-        private static object CentralValue(string sql)
+        /// <summary>
+        /// Runs a statement on the central database; the first value it selects, or null
+        /// </summary>
+        internal static object CentralValue(string sql)
         {
             OleDbConnection connection = new OleDbConnection(CentralConnectionString);
             connection.Open();
@@ -43,7 +46,8 @@ namespace Silver.Application.Tests
             SilverBusinessEntity demo = controller.SearchEntity("Demo");
             Assert.Equal(Guid.Parse("1A25B663-98E7-4A45-8D31-78EBBBFED58C"), demo.Data.KeyProperty.Value);
             Assert.Equal(Guid.Parse(PartnerID), demo.Data.Property(C.COLUMNNAME_SOLUTIONS_PARTNERID).Value);
-            Assert.Null(demo.Data.Property(C.COLUMNNAME_SOLUTIONS_TEMPLATEID).Value);
+            Assert.Equal(Guid.Empty, demo.Data.Property(C.COLUMNNAME_SOLUTIONS_TEMPLATEID).Value);
+            Assert.Null(controller.SearchEntity("Starter").Data.Property(C.COLUMNNAME_SOLUTIONS_TEMPLATEID).Value);
             Assert.Equal(new[] { "1", "0" }, new[] { demo.Data.Property(C.COLUMNNAME_SOLUTIONS_ACTIVE).ValueToString, demo.Data.Property(C.COLUMNNAME_SOLUTIONS_DELETED).ValueToString });
             Assert.Null(controller.SearchEntity("Unknown"));
 

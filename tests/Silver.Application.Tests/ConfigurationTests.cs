@@ -87,10 +87,32 @@ namespace Silver.Application.Tests
             solutions.AppendChild(added.CreateNode(writer.ApplicationDocument));
             writer.SaveConfiguration();
 
-            configuration.SynchronizeSolution("Archive");
-            Assert.Equal(new[] { "Demo" }, configuration.Solutions.Select(p => p.Name));
             configuration.SynchronizeSolutions();
             Assert.Equal(new[] { "Demo", "Added" }, configuration.Solutions.Select(p => p.Name));
+
+            writer.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@version").Value = "1.1";
+            writer.SaveConfiguration();
+            configuration.SynchronizeSolutions();
+            Assert.Equal("1.0", configuration.Solutions[0].Version);
+            configuration.SynchronizeSolution("Demo");
+            Assert.Equal("1.1", configuration.Solutions[0].Version);
+        }
+
+        [Fact]
+        public void SolutionsFollowTheApplicationDocumentWhenItIsLoadedAgain()
+        {
+            string folder = Sample.CopyApplication();
+            SilverApplicationConfiguration configuration = new SilverApplicationConfiguration(folder);
+            SilverSolutionConfiguration demo = configuration.Solutions[0];
+            configuration.Solutions.RemoveAll(p => p.Name == "Archive");
+            Assert.Single(configuration.Solutions);
+
+            configuration.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@name").Value = "Showcase";
+            configuration.ApplicationDocument.Save(ApplicationFile(folder));
+            configuration.ApplicationDocument.Load(ApplicationFile(folder));
+
+            Assert.Equal(new[] { "Showcase", "Archive" }, configuration.Solutions.Select(p => p.Name));
+            Assert.NotSame(demo, configuration.Solutions[0]);
         }
 
         [Fact]
