@@ -204,18 +204,10 @@ namespace Silver.Configuration
     /// <summary>
     /// A SQL script of a template database (DatabaseScripts/DatabaseScript)
     /// </summary>
-    public class TemplateDatabaseScript
+    public class TemplateDatabaseScript : TemplateFile
     {
-        private string filename = "";
-
-        public TemplateDatabaseScript(XmlNode nodScript)
+        public TemplateDatabaseScript(XmlNode nodScript) : base(nodScript)
         {
-            filename = ConfigurationXml.Attribute(nodScript, "fileName");
-        }
-
-        public string Filename
-        {
-            get { return filename; }
         }
     }
 

@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using Microsoft.Data.SqlClient;
 using Xunit;
 
 namespace Silver.Application.Tests
@@ -152,14 +151,7 @@ namespace Silver.Application.Tests
         public void ExecuterUpdatesTheDatabaseOnTheStandIn()
         {
             string database = "Updater_" + Guid.NewGuid().ToString("N");
-            SqlConnection master = new SqlConnection("Server=localhost;Integrated security=SSPI;database=master");
-            master.Open();
-            new SqlCommand("CREATE DATABASE [" + database + "]", master).ExecuteNonQuery();
-            master.Close();
-            SqlConnection connection = new SqlConnection("Server=localhost;Integrated security=SSPI;database=" + database);
-            connection.Open();
-            new SqlCommand("CREATE TABLE [dbo].[Employees] ([EmployeeID] int NOT NULL PRIMARY KEY, [Name] nvarchar(100) NULL); INSERT INTO [dbo].[Employees] VALUES (1, 'Ann')", connection).ExecuteNonQuery();
-            connection.Close();
+            Sample.CreateDatabase(null, database, "CREATE TABLE [dbo].[Employees] ([EmployeeID] int NOT NULL PRIMARY KEY, [Name] nvarchar(100) NULL); INSERT INTO [dbo].[Employees] VALUES (1, 'Ann')");
 
             string connectionString = "Provider=SQLOLEDB;Data Source=localhost;Integrated Security=SSPI;Initial Catalog=" + database;
             DatabaseDefinition definition = new DatabaseDefinition("Data", connectionString, "MSSQLSERVER");

@@ -55,7 +55,10 @@ namespace Silver.Application.Tests
             return folder;
         }
 
-        public static void CreateDatabase(string folder, string database)
+        /// <summary>
+        /// Creates a database on the stand-in and runs a script in it (by default the one of app/Database)
+        /// </summary>
+        public static void CreateDatabase(string folder, string database, string script = null)
         {
             SqlConnection master = new SqlConnection("Server=localhost;database=master");
             master.Open();
@@ -63,7 +66,7 @@ namespace Silver.Application.Tests
             master.Close();
             SqlConnection connection = new SqlConnection("Server=localhost;database=" + database);
             connection.Open();
-            new SqlCommand(File.ReadAllText(Path.Combine(folder, "Database", database + ".sql")), connection).ExecuteNonQuery();
+            new SqlCommand(script ?? File.ReadAllText(Path.Combine(folder, "Database", database + ".sql")), connection).ExecuteNonQuery();
             connection.Close();
         }
 
