@@ -239,6 +239,7 @@ namespace Silver.Application
                     {
                         // stylesheet name already exists but will be overwritten
                         LogLine(deployLogDir, deployLogFile, false, "Custom StylesheetFile " + templateThemeStylesheetName + " already exists and will be overwritten", false);
+                        stylesheetTargetFileName = Path.Combine(rootDirectory, "Portal", "css", templateThemeStylesheetName);
                     }
                     else
                     {
@@ -2427,7 +2428,7 @@ namespace Silver.Application
                                 XmlDocument themesfile = new XmlDocument();
                                 themesfile.Load(appThemesdata);
                                 XmlNode imported = themesfile.ImportNode(recievedSolutionNode, true);
-                                XmlNode r = themesfile.SelectSingleNode("SilverTheme[@name='" + solutionName + "']");
+                                XmlNode r = themesfile.DocumentElement.SelectSingleNode("SilverTheme[@name='" + solutionName + "']");
                                 if (r != null)
                                     themesfile.DocumentElement.RemoveChild(r);
                                 themesfile.DocumentElement.AppendChild(imported);

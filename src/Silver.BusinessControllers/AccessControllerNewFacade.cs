@@ -4,7 +4,6 @@ using Silver.BusinessEntities;
 using Silver.Cache;
 using Silver.Configuration;
 using Silver.Security;
-using C = Silver.BusinessControllers.AccessControllerFacadeConstants;
 
 namespace Silver.BusinessControllers
 {
@@ -23,7 +22,7 @@ namespace Silver.BusinessControllers
 
         public int CountSilverUsersPerAccessControllerID(string solutionName, string accessControllerID)
         {
-            return CentralController("SilverUser").SearchEntities((C.COLUMNNAME_USERS_SOLUTION, solutionName), (C.COLUMNNAME_USERS_ACCESSCONTROLLERID, Guid.Parse(accessControllerID))).Count;
+            return CentralController("SilverUser").SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION, solutionName), (AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERID, Guid.Parse(accessControllerID))).Count;
         }
 
         /// <summary>
@@ -34,11 +33,11 @@ namespace Silver.BusinessControllers
             SilverBusinessController controller = CentralController("SilverDeployment");
             SilverBusinessEntity deployment = controller.RetrieveEntity(Guid.Parse(solutionID));
             BusinessEntity data = deployment == null ? controller.MainBusinessEntity.Data : deployment.Data;
-            data.Property(C.COLUMNNAME_DEPLOYMENTS_SOLUTIONID).Value = Guid.Parse(solutionID);
-            data.Property(C.COLUMNNAME_DEPLOYMENTS_PARTNERID).Value = Guid.Parse(partnerID);
-            data.Property(C.COLUMNNAME_DEPLOYMENTS_TEMPLATEID).Value = Guid.Parse(templateID);
-            data.Property(C.COLUMNNAME_DEPLOYMENTS_CONFIGHASH).Value = configHash;
-            data.Property(C.COLUMNNAME_DEPLOYMENTS_DEPLOYMENTSTATE).Value = deploymentState;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_DEPLOYMENTS_SOLUTIONID).Value = Guid.Parse(solutionID);
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_DEPLOYMENTS_PARTNERID).Value = Guid.Parse(partnerID);
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_DEPLOYMENTS_TEMPLATEID).Value = Guid.Parse(templateID);
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_DEPLOYMENTS_CONFIGHASH).Value = configHash;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_DEPLOYMENTS_DEPLOYMENTSTATE).Value = deploymentState;
             if (deployment == null)
                 controller.InsertEntity(data);
             else
@@ -47,21 +46,22 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntityList GetSilverUserByUsername(string userName)
         {
-            return CentralController("SilverUser").SearchEntities((C.COLUMNNAME_USERS_USERNAME, userName));
+            return CentralController("SilverUser").SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME, userName));
         }
 
         /// <summary>
         /// The access controller with its check property: the property of the solution's users that
-        /// matches a central user's e-mail address
+        /// matches a central user's e-mail address; null when it has none
         /// </summary>
         public SilverBusinessEntity GetSilverAccessControllerCheck(string accessControllerID)
         {
-            return CentralController("SilverAccessController").RetrieveEntity(Guid.Parse(accessControllerID));
+            SilverBusinessEntity accessController = CentralController("SilverAccessController").RetrieveEntity(Guid.Parse(accessControllerID));
+            return accessController == null || accessController.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLERCHECK_CHECKPROPERTY).ValueToString.Length == 0 ? null : accessController;
         }
 
         public SilverBusinessEntityList GetSilverAccessControllers(string solutionName)
         {
-            return CentralController("SilverAccessController").SearchEntities((C.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName));
+            return CentralController("SilverAccessController").SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName));
         }
 
         /// <summary>
@@ -70,8 +70,8 @@ namespace Silver.BusinessControllers
         /// </summary>
         public SilverBusinessEntityList GetSilverUsersForMatching(string solutionName, string accessControllerType, string filter)
         {
-            SilverBusinessEntityList users = CentralController("SilverUser").SearchEntities((C.COLUMNNAME_USERS_SOLUTION, solutionName), (C.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE, accessControllerType));
-            users.RemoveAll(p => p.Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString.Length > 0 || !p.Data.Property(C.COLUMNNAME_USERS_USERNAME).ValueToString.Contains(filter));
+            SilverBusinessEntityList users = CentralController("SilverUser").SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION, solutionName), (AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE, accessControllerType));
+            users.RemoveAll(p => p.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString.Length > 0 || !p.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME).ValueToString.Contains(filter));
             return users;
         }
 
@@ -82,10 +82,10 @@ namespace Silver.BusinessControllers
         {
             SilverBusinessController controller = CentralController("SilverUser");
             SilverBusinessEntity user = controller.RetrieveEntity(Guid.Parse(userID));
-            if (user != null && user.Data.Property(C.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).ValueToString == accessControllerType &&
-                user.Data.Property(C.COLUMNNAME_USERS_SOLUTION).ValueToString == solutionConfiguration.Name)
+            if (user != null && user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).ValueToString == accessControllerType &&
+                user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION).ValueToString == solutionConfiguration.Name)
             {
-                user.Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).Value = controllerUserID;
+                user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERCONTROLLERID).Value = controllerUserID;
                 controller.UpdateEntity(user.Data);
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Silver.BusinessEntities;
 using Silver.Core;
-using C = Silver.BusinessControllers.AccessControllerFacadeConstants;
 
 namespace Silver.BusinessControllers
 {
@@ -32,12 +31,12 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntity SearchEntity(string solutionName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_SOLUTIONS_SOLUTIONNAME, solutionName)).FirstOrDefault();
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONNAME, solutionName)).FirstOrDefault();
         }
 
         public void UpdateConfigHash(string solutionName, string configHash)
         {
-            Change(solutionName, C.COLUMNNAME_SOLUTIONS_CONFIGHASH, configHash);
+            Change(solutionName, AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_CONFIGHASH, configHash);
         }
 
         /// <summary>
@@ -45,7 +44,7 @@ namespace Silver.BusinessControllers
         /// </summary>
         public void MarkForDeletion(string solutionName)
         {
-            Change(solutionName, C.COLUMNNAME_SOLUTIONS_DELETED, true);
+            Change(solutionName, AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_DELETED, true);
         }
 
         private void Change(string solutionName, string propertyName, object value)
@@ -80,7 +79,7 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntityList SearchEntities(string solutionName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName));
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName));
         }
 
         /// <summary>
@@ -88,14 +87,14 @@ namespace Silver.BusinessControllers
         /// </summary>
         public void UpdateEntity(string solutionName, string accessControllerType, string businessController, string businessControllerLookupName, bool isDefault)
         {
-            SilverBusinessEntity accessController = controller.SearchEntities((C.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName), (C.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE, accessControllerType)).FirstOrDefault();
+            SilverBusinessEntity accessController = controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_SOLUTION, solutionName), (AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE, accessControllerType)).FirstOrDefault();
             BusinessEntity data = accessController == null ? controller.MainBusinessEntity.Data : accessController.Data;
-            data.Property(C.COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLER).Value = businessController;
-            data.Property(C.COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLERLOOKUPNAME).Value = businessControllerLookupName;
-            data.Property(C.COLUMNNAME_ACCESSCONTROLLER_ISDEFAULT).Value = isDefault;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLER).Value = businessController;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLERLOOKUPNAME).Value = businessControllerLookupName;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ISDEFAULT).Value = isDefault;
             if (accessController == null)
             {
-                data.Property(C.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERID).Value = Guid.NewGuid();
+                data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERID).Value = Guid.NewGuid();
                 controller.InsertEntity(data);
             }
             else
@@ -113,7 +112,7 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntity SearchByUsername(string userName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_USERS_USERNAME, userName)).FirstOrDefault();
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME, userName)).FirstOrDefault();
         }
 
         /// <summary>
@@ -124,7 +123,7 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity user = controller.RetrieveEntity(userID);
             if (user != null)
             {
-                user.Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).Value = userControllerID;
+                user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERCONTROLLERID).Value = userControllerID;
                 controller.UpdateEntity(user.Data);
             }
         }
@@ -138,7 +137,7 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntityList SearchBySolution(string solutionName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_BASICUSER_SOLUTION, solutionName));
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_SOLUTION, solutionName));
         }
     }
 
@@ -150,7 +149,7 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntityList SearchEntities(string solutionName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_PREFERENCES_SOLUTION, solutionName));
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_PREFERENCES_SOLUTION, solutionName));
         }
     }
 
@@ -167,7 +166,7 @@ namespace Silver.BusinessControllers
 
         public SilverBusinessEntity SearchEntity(string templateName)
         {
-            return controller.SearchEntities((C.COLUMNNAME_TEMPLATES_TEMPLATENAME, templateName)).FirstOrDefault();
+            return controller.SearchEntities((AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_TEMPLATENAME, templateName)).FirstOrDefault();
         }
     }
 
@@ -197,11 +196,11 @@ namespace Silver.BusinessControllers
         public void CreateRecoder(Guid solutionID, string orgSolutionName, string newSolutionName, Guid partnerID)
         {
             BusinessEntity data = controller.MainBusinessEntity.Data;
-            data.Property(C.COLUMNNAME_RECODERS_RECODERID).Value = Guid.NewGuid();
-            data.Property(C.COLUMNNAME_RECODERS_SOLUTIONID).Value = solutionID;
-            data.Property(C.COLUMNNAME_RECODERS_ORGSOLUTIONNAME).Value = orgSolutionName;
-            data.Property(C.COLUMNNAME_RECODERS_NEWSOLUTIONNAME).Value = newSolutionName;
-            data.Property(C.COLUMNNAME_RECODERS_PARTNERID).Value = partnerID;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_RECODERS_RECODERID).Value = Guid.NewGuid();
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_RECODERS_SOLUTIONID).Value = solutionID;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_RECODERS_ORGSOLUTIONNAME).Value = orgSolutionName;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_RECODERS_NEWSOLUTIONNAME).Value = newSolutionName;
+            data.Property(AccessControllerFacadeConstants.COLUMNNAME_RECODERS_PARTNERID).Value = partnerID;
             try
             {
                 controller.InsertEntity(data);

@@ -71,7 +71,7 @@ namespace Silver.BusinessEntities
     {
         private static readonly Dictionary<string, string> compareOperators = new Dictionary<string, string>()
         {
-            { "EQ", "=" }, { "NE", "<>" }, { "LT", "<" }, { "LE", "<=" }, { "GT", ">" }, { "GE", ">=" }
+            { "EQ", "=" }
         };
 
         private bool countOnly = false;
@@ -146,7 +146,7 @@ namespace Silver.BusinessEntities
         {
             get
             {
-                string sql = "SELECT " + (countOnly ? "COUNT(*)" : string.Join(", ", selects)) + " FROM " + from;
+                string sql = "SELECT " + (countOnly ? "COUNT(*)" : string.Join(", ", selects)) + (from.Length > 0 ? " FROM " + from : "");
                 foreach (string join in joins)
                 {
                     sql += " " + join;

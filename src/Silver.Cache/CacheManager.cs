@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Silver.Security;
 
 namespace Silver.Cache
 {
@@ -50,7 +49,7 @@ namespace Silver.Cache
     /// <summary>
     /// The sessions of the users signed in with an access token, by token
     /// </summary>
-    public class SilverUserAccessTokenCache : Dictionary<string, SilverUserSession>
+    public class SilverUserAccessTokenCache
     {
     }
 }

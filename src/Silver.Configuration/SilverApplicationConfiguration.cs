@@ -197,7 +197,7 @@ namespace Silver.Configuration
 
         /// <summary>
         /// Makes the solutions those of the application document, in its order; existing configurations
-        /// are kept, but for the one to read again
+        /// are kept, and the one to read again reads its entry into the same object
         /// </summary>
         private void SynchronizeWithDocument(string reloadSolutionName)
         {
@@ -206,7 +206,11 @@ namespace Silver.Configuration
             {
                 string name = ConfigurationXml.Attribute(nodSolution, "name");
                 SilverSolutionConfiguration solution = solutions.Find(p => p.Name == name);
-                synchronized.Add(solution == null || name == reloadSolutionName ? LoadSolution(nodSolution) : solution);
+                if (solution != null && name == reloadSolutionName)
+                {
+                    solution.Read(nodSolution);
+                }
+                synchronized.Add(solution ?? LoadSolution(nodSolution));
             }
             solutions.Clear();
             solutions.AddRange(synchronized);

@@ -40,6 +40,22 @@ namespace Silver.Configuration
 
         public SilverSolutionConfiguration(XmlNode nodSolution, string rootDirectory) : this(rootDirectory)
         {
+            Read(nodSolution);
+        }
+
+        #endregion
+
+        #region Public methods
+
+        /// <summary>
+        /// Reads the solution node (again) into this configuration
+        /// </summary>
+        internal void Read(XmlNode nodSolution)
+        {
+            solutionUserManagement = new SilverUserManagement();
+            domains = new SilverSolutionDomains();
+            updateSettings = new SilverSolutionUpdateSettings();
+            errors.Clear();
             name = ConfigurationXml.Attribute(nodSolution, "name");
             id = ConfigurationXml.Attribute(nodSolution, "id");
             version = ConfigurationXml.Attribute(nodSolution, "version");
@@ -71,15 +87,7 @@ namespace Silver.Configuration
             {
                 updateSettings = new SilverSolutionUpdateSettings(nodUpdateSettings);
             }
-            if (name.Length == 0 || businessControllersConfigurationFile.Length == 0)
-            {
-                errors.Add(new Error("Solution configuration without name or configuration file: " + name));
-            }
         }
-
-        #endregion
-
-        #region Public methods
 
         public XmlNode CreateNode(XmlDocument document)
         {

@@ -20,9 +20,6 @@ namespace Silver.Models
     /// </summary>
     public class CustomStylingModel : TrackedModel
     {
-        public string Name { get; set; }
-
-        public string Style { get; set; }
     }
 
     /// <summary>
@@ -30,8 +27,5 @@ namespace Silver.Models
     /// </summary>
     public class BeCard : TrackedModel
     {
-        public string BusinessEntity { get; set; }
-
-        public string Title { get; set; }
     }
 }

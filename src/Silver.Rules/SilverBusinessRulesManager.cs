@@ -14,6 +14,8 @@ namespace Silver.Rules
     {
         private static readonly SilverBusinessRulesManager instance = new SilverBusinessRulesManager();
 
+        private XmlDocument applicationDocument;
+        private AccessControllerCache accessControllerCache;
         private Dictionary<string, SilverTranslationsCache> translationCaches = new Dictionary<string, SilverTranslationsCache>();
         private Dictionary<string, XmlDocument> configurationDocuments = new Dictionary<string, XmlDocument>();
         private Dictionary<string, SilverSolutionConfiguration> solutionConfigurations = new Dictionary<string, SilverSolutionConfiguration>();
@@ -26,12 +28,12 @@ namespace Silver.Rules
 
         public void AddApplicationDocument(XmlDocument applicationDocument)
         {
-            ApplicationDocument = applicationDocument;
+            this.applicationDocument = applicationDocument;
         }
 
         public void AddAccessControllerCache(AccessControllerCache accessControllerCache)
         {
-            AccessControllerCache = accessControllerCache;
+            this.accessControllerCache = accessControllerCache;
         }
 
         public void AddTranslationCache(string solutionName, SilverTranslationsCache translationsCache)
@@ -52,15 +54,6 @@ namespace Silver.Rules
         public void AddBusinessControllerCache(string solutionName, SilverBusinessControllerCache controllerCache)
         {
             businessControllerCaches[solutionName] = controllerCache;
-        }
-
-        public XmlDocument ApplicationDocument { get; private set; }
-
-        public AccessControllerCache AccessControllerCache { get; private set; }
-
-        public Dictionary<string, XmlDocument> ConfigurationDocuments
-        {
-            get { return configurationDocuments; }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
@@ -31,7 +30,7 @@ namespace Silver.Security
     /// <summary>
     /// The sessions of the application's web service, by session ID
     /// </summary>
-    public class WebServiceSessions : Dictionary<string, SilverUserSession>
+    public class WebServiceSessions
     {
         private static readonly WebServiceSessions instance = new WebServiceSessions();
 

@@ -49,7 +49,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbConnection : IDisposable
+    public class OleDbConnection
     {
         private SqlServerEngine engine;
 
@@ -81,11 +81,6 @@ namespace System.Data.OleDb
         public void Close()
         {
             engine.Close();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 

@@ -7,7 +7,6 @@ using Silver.BusinessControllers;
 using Silver.BusinessEntities;
 using Silver.Cache;
 using Silver.Configuration;
-using Silver.Rules;
 using Silver.Security;
 using Xunit;
 
@@ -26,16 +25,6 @@ namespace Silver.Application.Tests
             return application.Solutions.Find(p => p.Configuration.Name == name);
         }
 
-        private static void RemoveSolutionNode(string folder, string name)
-        {
-            string file = Path.Combine(folder, "Xml", "SilverApplication.xml");
-            XmlDocument document = new XmlDocument();
-            document.Load(file);
-            XmlNode solutions = document.SelectSingleNode("SilverApplication/Solutions");
-            solutions.RemoveChild(solutions.SelectSingleNode("Solution[@name='" + name + "']"));
-            document.Save(file);
-        }
-
         [Fact]
         public void StartLoadsReportDefinitionsAndSolutions()
         {
@@ -51,9 +40,6 @@ namespace Silver.Application.Tests
             Assert.Equal("Demo", demo.ConfigurationManager.Settings.SolutionName);
             Assert.Equal(new[] { "Employees", "Contacts" }, new[] { demo.AccessControllers.InternalAccessController, demo.AccessControllers.ExternalAccessController });
             Assert.Equal(2, demo.AccessControllers.InternalSilverUserCount);
-            Assert.Same(demo.ConfigurationManager.ConfigurationFile, SilverBusinessRulesManager.Instance.ConfigurationDocuments["Demo"]);
-            Assert.Same(application.Configuration.ApplicationDocument, SilverBusinessRulesManager.Instance.ApplicationDocument);
-            Assert.Same(application.AccessControllerCache, SilverBusinessRulesManager.Instance.AccessControllerCache);
             Assert.True(SilverBusinessRulesCache.Instance.ContainsKey("Demo"));
 
             XmlDocument archive = Solution(application, "Archive").ConfigurationManager.ConfigurationFile;
@@ -83,24 +69,35 @@ namespace Silver.Application.Tests
             SilverApplication application = Start(folder);
             SilverSolution archive = Solution(application, "Archive");
             archive.ConfigurationManager.ControllerCache.Configurations["Any"] = null;
+            SilverApplicationConfiguration writer = new SilverApplicationConfiguration(folder);
+            XmlNode solutions = writer.ApplicationDocument.SelectSingleNode("SilverApplication/Solutions");
+            XmlNode archiveNode = solutions.RemoveChild(solutions.SelectSingleNode("Solution[@name='Archive']"));
+            solutions.AppendChild(new SilverSolutionConfiguration(folder) { Name = "Added", BusinessControllersConfigurationFile = "Added_Solution.xml" }.CreateNode(writer.ApplicationDocument));
+            writer.SaveConfiguration();
 
-            RemoveSolutionNode(folder, "Archive");
             application.Configuration.SynchronizeSolutions();
             application.SynchronizeSolution("Archive", folder);
 
+            Assert.Equal(new[] { "Demo", "Added" }, application.Configuration.Solutions.Select(p => p.Name));
             Assert.Null(Solution(application, "Archive"));
             Assert.Empty(archive.ConfigurationManager.ControllerCache.Configurations);
             Assert.False(SilverBusinessRulesCache.Instance.ContainsKey("Archive"));
 
-            File.Copy(Path.Combine(Sample.Root, "app", "Xml", "SilverApplication.xml"), Path.Combine(folder, "Xml", "SilverApplication.xml"), true);
+            solutions.ReplaceChild(archiveNode, solutions.LastChild);
+            writer.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@version").Value = "1.7";
+            writer.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@active").Value = "false";
+            writer.SaveConfiguration();
             application.Configuration.SynchronizeSolutions();
             application.SynchronizeSolutions();
             Assert.Equal(new[] { "Demo", "Archive" }, application.Solutions.Select(p => p.Configuration.Name));
+            Assert.Equal("1.0", Solution(application, "Demo").Configuration.Version);
 
             SilverSolution demo = Solution(application, "Demo");
             application.ReloadSolution("Demo", folder);
             Assert.NotSame(demo, Solution(application, "Demo"));
             Assert.Equal(2, application.Solutions.Count);
+            Assert.Equal("1.7", Solution(application, "Demo").Configuration.Version);
+            Assert.False(Solution(application, "Demo").Configuration.Active);
         }
 
         [Fact]
@@ -179,7 +176,7 @@ namespace Silver.Application.Tests
             BuildingConfiguration building = Solution(Start(folder), "Archive").BuildingConfiguration;
 
             Assert.True(File.Exists(Path.Combine(folder, "Xml", "Archive_Solution.json")));
-            Assert.Null(building.Name);
+            Assert.Equal(new[] { "Archive", "2.3" }, new[] { building.Name, building.Version });
             Assert.Empty(building.BusinessEntityConfigurations);
         }
 

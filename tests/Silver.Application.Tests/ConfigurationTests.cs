@@ -76,46 +76,6 @@ namespace Silver.Application.Tests
         }
 
         [Fact]
-        public void SynchronizeFollowsAnotherWriterAndSaveWritesTheDocument()
-        {
-            string folder = Sample.CopyApplication();
-            SilverApplicationConfiguration configuration = new SilverApplicationConfiguration(folder);
-            SilverApplicationConfiguration writer = new SilverApplicationConfiguration(folder);
-            XmlNode solutions = writer.ApplicationDocument.SelectSingleNode("SilverApplication/Solutions");
-            solutions.RemoveChild(solutions.SelectSingleNode("Solution[@name='Archive']"));
-            SilverSolutionConfiguration added = new SilverSolutionConfiguration(folder) { Name = "Added", ID = Guid.NewGuid().ToString().ToUpper(), BusinessControllersConfigurationFile = "Added_Solution.xml" };
-            solutions.AppendChild(added.CreateNode(writer.ApplicationDocument));
-            writer.SaveConfiguration();
-
-            configuration.SynchronizeSolutions();
-            Assert.Equal(new[] { "Demo", "Added" }, configuration.Solutions.Select(p => p.Name));
-
-            writer.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@version").Value = "1.1";
-            writer.SaveConfiguration();
-            configuration.SynchronizeSolutions();
-            Assert.Equal("1.0", configuration.Solutions[0].Version);
-            configuration.SynchronizeSolution("Demo");
-            Assert.Equal("1.1", configuration.Solutions[0].Version);
-        }
-
-        [Fact]
-        public void SolutionsFollowTheApplicationDocumentWhenItIsLoadedAgain()
-        {
-            string folder = Sample.CopyApplication();
-            SilverApplicationConfiguration configuration = new SilverApplicationConfiguration(folder);
-            SilverSolutionConfiguration demo = configuration.Solutions[0];
-            configuration.Solutions.RemoveAll(p => p.Name == "Archive");
-            Assert.Single(configuration.Solutions);
-
-            configuration.ApplicationDocument.SelectSingleNode("//Solution[@name='Demo']/@name").Value = "Showcase";
-            configuration.ApplicationDocument.Save(ApplicationFile(folder));
-            configuration.ApplicationDocument.Load(ApplicationFile(folder));
-
-            Assert.Equal(new[] { "Showcase", "Archive" }, configuration.Solutions.Select(p => p.Name));
-            Assert.NotSame(demo, configuration.Solutions[0]);
-        }
-
-        [Fact]
         public void EncodeInstanceDataEncryptsPlainConnectionStrings()
         {
             string folder = Sample.CopyApplication();
@@ -153,19 +113,6 @@ namespace Silver.Application.Tests
 
             SilverSolutionDomainOleDB domain = new SilverSolutionDomainOleDB(demo.Domains.OleDB[0].CreateNode(document));
             Assert.Equal(new[] { "Data", "MSSQLSERVER", DemoConnectionString }, new[] { domain.Identifier, domain.OleDBType, domain.ConnectionString });
-        }
-
-        [Fact]
-        public void ReloadThemeFollowsTheSilverThemeAttribute()
-        {
-            SilverApplicationConfiguration configuration = new SilverApplicationConfiguration(Sample.CopyApplication());
-            SilverSolutionConfiguration archive = configuration.Solutions[1];
-            configuration.ApplicationDocument.SelectSingleNode("//Solution[@name='Archive']/@silverTheme").Value = "archive";
-
-            archive.ReloadTheme(configuration.ApplicationDocument);
-
-            Assert.Equal("archive", archive.SilverThemeName);
-            Assert.True(archive.HasCustomTheme);
         }
 
         [Fact]

@@ -178,7 +178,7 @@ namespace Silver.Application.Tests
             Assert.False(executer.UpdateDatabase(definition));
             Assert.StartsWith("DatabaseUpdater error: ", Assert.Single(executer.Errors).Message);
 
-            Assert.Throws<OleDbException>(() => definition.LoadDefinition());
+            Assert.Contains("no such column: int", Assert.Throws<OleDbException>(() => definition.LoadDefinition()).Message);
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Silver.Application.Tests
 {
     public class SolutionManagerTests
     {
+        private const string PartnerID = "2F4872B1-F8BF-4805-B6E1-0E5A6283EB1B";
         private const string StarterTemplateID = "06536635-B75A-4A2F-9462-B02059BF8FB8";
         private const string ArchiveID = "740E22E8-105D-40CF-8A62-D0B49EB35279";
 
@@ -68,15 +69,15 @@ namespace Silver.Application.Tests
             SolutionManager manager = Start();
             string id = Guid.NewGuid().ToString();
 
-            Assert.True(manager.CreateNewSolution("Fresh", id, CentralStoreTests.PartnerID, "Starter", "", "partner", true));
+            Assert.True(manager.CreateNewSolution("Fresh", id, PartnerID, "Starter", "", "partner", true));
 
             Assert.Empty(manager.Errors);
             XmlNode settings = Load(Xml("Fresh_Solution.xml")).SelectSingleNode("SilverConfiguration/SolutionSettings");
-            Assert.Equal(new[] { "Fresh", "Fresh_Circles.xml", id.ToUpper(), CentralStoreTests.PartnerID, StarterTemplateID, "true" },
+            Assert.Equal(new[] { "Fresh", "Fresh_Circles.xml", id.ToUpper(), PartnerID, StarterTemplateID, "true" },
                 new[] { "SolutionName", "CircleMenuFile", "SilverSolutionID", "SilverPartnerID", "SilverTemplateID", "SilverTemplateUpdate" }.Select(p => settings.SelectSingleNode(p).InnerText));
             Assert.True(File.Exists(Xml("Fresh_Circles.xml")) && File.Exists(Xml("ReportDefinitions", "Starter_Reports.xml")));
             Assert.True(File.Exists(Xml("Fresh", "ExportTemplates", "Employees.csv")) && File.Exists(Xml("Fresh", "PrintingTemplates", "Employee.html")));
-            Assert.True(File.Exists(Path.Combine(folder, "Portal", "Solutions", "Fresh", "start.html")));
+            Assert.True(File.Exists(Path.Combine(folder, "Portal", "Solutions", "Fresh", "start.html")) && File.Exists(Path.Combine(folder, "Portal", "css", "Starter.css")));
             Assert.NotNull(Load(Xml("SilverThemes.xml")).SelectSingleNode("SilverThemes/SilverTheme[@name='Starter']"));
 
             XmlNode solutionNode = Load(Xml("SilverApplication.xml")).SelectSingleNode("//Solution[@name='Fresh']");
@@ -87,7 +88,7 @@ namespace Silver.Application.Tests
 
             Assert.Equal("Administrator", DatabaseValue("Silver_Fresh", "SELECT [Name] FROM [Employees]"));
             Assert.Equal("E1A1C2D3-0000-4000-8000-000000000001", new SilverUserController(facade).SearchByUsername("partner").Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString.ToUpper());
-            Assert.Equal(1, CentralStoreTests.CentralValue("SELECT [DeploymentState] FROM [SilverDeployments] WHERE [SolutionID] = '" + id.ToUpper() + "'"));
+            Assert.Equal(1, DatabaseValue("SilverCentral", "SELECT [DeploymentState] FROM [SilverDeployments] WHERE [SolutionID] = '" + id.ToUpper() + "'"));
             Assert.Equal(2, new SilverAccessControllerController(facade).SearchEntities("Fresh").Count);
             string log = File.ReadAllText(Directory.GetFiles(Xml("Deploy"), "Fresh_*.txt").Single());
             Assert.Contains("Template found for Starter", log);
@@ -100,12 +101,12 @@ namespace Silver.Application.Tests
         {
             SolutionManager manager = Start();
 
-            Assert.False(manager.CreateNewSolution("Demo", Guid.NewGuid().ToString(), CentralStoreTests.PartnerID, "Starter", "", "partner", true));
+            Assert.False(manager.CreateNewSolution("Demo", Guid.NewGuid().ToString(), PartnerID, "Starter", "", "partner", true));
             string log = File.ReadAllText(Directory.GetFiles(Xml("Deploy"), "Demo_*.txt").Single());
             Assert.Contains("Demo_Solution.xml already exists", log);
             Assert.Contains("A Solution with this name already exists in the SilverApplication.xml", log);
 
-            Assert.False(manager.CreateNewSolution("a/b", Guid.NewGuid().ToString(), CentralStoreTests.PartnerID, "Starter", "", "partner", true));
+            Assert.False(manager.CreateNewSolution("a/b", Guid.NewGuid().ToString(), PartnerID, "Starter", "", "partner", true));
             Assert.Equal("CreateNewSolution: Solution or template name is not a valid name.", Messages(manager));
         }
 
@@ -152,7 +153,7 @@ namespace Silver.Application.Tests
             Assert.Empty(manager.Errors);
 
             File.WriteAllText(Xml("Demo_Solution.xml"), File.ReadAllText(Xml("Demo_Solution.xml")).Replace("<SilverTemplateUpdate>false", "<SilverTemplateUpdate>true"));
-            CentralStoreTests.CentralValue("UPDATE [SilverSolutions] SET [TemplateID] = NULL WHERE [SolutionName] = 'Demo'");
+            DatabaseValue("SilverCentral", "UPDATE [SilverSolutions] SET [TemplateID] = NULL WHERE [SolutionName] = 'Demo'");
             application.ReloadSolution("Demo", folder);
             Assert.False(manager.UpdateSolution("Demo"));
             Assert.Equal("UpdateSolution: Can not update Solution 'Demo', it is not based on a template", Messages(manager));
@@ -162,7 +163,7 @@ namespace Silver.Application.Tests
         public void RenameSolutionValidatesTheNames()
         {
             SolutionManager manager = Start();
-            Guid partner = Guid.Parse(CentralStoreTests.PartnerID);
+            Guid partner = Guid.Parse(PartnerID);
 
             Assert.False(manager.RenameSolution("SilverCentral", "Other", partner, true));
             Assert.Equal("System solution names can not be renamed.", Messages(manager));
@@ -191,7 +192,7 @@ namespace Silver.Application.Tests
                 Directory.CreateDirectory(path);
             }
 
-            Assert.True(manager.RenameSolution("Demo", "Showcase", Guid.Parse(CentralStoreTests.PartnerID), false), Messages(manager));
+            Assert.True(manager.RenameSolution("Demo", "Showcase", Guid.Parse(PartnerID), false), Messages(manager));
 
             Assert.True(File.Exists(Xml("Showcase_Solution.xml")) && File.Exists(Xml("Showcase_Circles.xml")) && !File.Exists(Xml("Demo_Solution.xml")));
             Assert.True(Directory.Exists(Xml("Showcase")) && Directory.Exists(Path.Combine(folder, "Portal", "Solutions", "Showcase")) && Directory.Exists(Path.Combine(folder, "Upload", "Showcase")));
@@ -200,7 +201,7 @@ namespace Silver.Application.Tests
             Assert.Equal(2, new SilverAccessControllerController(facade).SearchEntities("Showcase").Count);
             Assert.Equal(3, new BasicSilverUserController(facade).SearchBySolution("Showcase").Count);
             Assert.Single(new SilverPreferenceController(facade).SearchEntities("Showcase"));
-            Assert.Equal(1, CentralStoreTests.CentralValue("SELECT COUNT(*) FROM [SilverRecoders] WHERE [NewSolutionName] = 'Showcase'"));
+            Assert.Equal(1, DatabaseValue("SilverCentral", "SELECT COUNT(*) FROM [SilverRecoders] WHERE [NewSolutionName] = 'Showcase'"));
             Assert.Equal("Showcase.css", Load(Xml("SilverThemes.xml")).SelectSingleNode("//SilverTheme[@name='Showcase']/@stylesheet").Value);
             Assert.True(File.Exists(Path.Combine(folder, "Portal", "css", "Showcase.css")));
             XmlNode solutionNode = Load(Xml("SilverApplication.xml")).SelectSingleNode("//Solution[@name='Showcase']");
@@ -217,9 +218,12 @@ namespace Silver.Application.Tests
 
             Assert.False(manager.DeleteSolution("Demo"));
             Assert.Equal("Solution should be deactivated first.", Messages(manager));
-            CentralStoreTests.CentralValue("UPDATE [SilverTemplates] SET [TemplateName] = 'Archive'");
+            DatabaseValue("SilverCentral", "UPDATE [SilverTemplates] SET [TemplateName] = 'Archive'");
             Assert.False(manager.DeleteSolution("Archive"));
             Assert.Equal("A template is based on this solution.", Messages(manager));
+            facade.SecurityProperties.Find(p => p.Mapping.PropertyName == C.COLUMNNAME_USERS_PARTNERID).Value = Guid.NewGuid();
+            Assert.False(manager.DeleteSolution("Demo"));
+            Assert.Equal("Not allowed to delete solution.", Messages(manager));
             facade.SessionType = SessionTypes.User;
             Assert.False(manager.DeleteSolution("Archive"));
             Assert.Equal("Not allowed to delete solutions", Messages(manager));
@@ -230,7 +234,7 @@ namespace Silver.Application.Tests
         public void DeleteSolutionRemovesFilesDatabaseAndConfiguration()
         {
             SolutionManager manager = Start("Silver_Demo");
-            CentralStoreTests.CentralValue("UPDATE [SilverSolutions] SET [Active] = 0 WHERE [SolutionName] = 'Demo'");
+            DatabaseValue("SilverCentral", "UPDATE [SilverSolutions] SET [Active] = 0 WHERE [SolutionName] = 'Demo'");
             Directory.CreateDirectory(Xml("Demo", "ExportTemplates"));
 
             Assert.True(manager.DeleteSolution("Demo"), Messages(manager));
@@ -260,6 +264,7 @@ namespace Silver.Application.Tests
             SilverSolutionConfiguration starter = new SilverSolutionConfiguration(folder) { Name = "Starter", ID = "31FBEC0B-3ED9-40A7-A912-1E282DA5BF07", Version = "1.0", BusinessControllersConfigurationFile = "Starter_Solution.xml" };
             node.DocumentElement.AppendChild(starter.CreateNode(node));
             node.Save(Path.Combine(files, "SolutionNode.xml"));
+            File.WriteAllText(Xml("SilverThemes.xml"), File.ReadAllText(Xml("SilverThemes.xml")).Replace("</SilverThemes>", "<SilverTheme name=\"Starter\" stylesheet=\"Old.css\" /></SilverThemes>"));
 
             Assert.False(manager.UnpackSolutionComplete("Demo", true));
             Assert.Contains("Solution already exists on this server: Demo", Messages(manager));
@@ -271,7 +276,7 @@ namespace Silver.Application.Tests
 
             Assert.True(File.Exists(Xml("Starter_Solution.xml")) && File.Exists(Xml("Starter_Circles.xml")) && File.Exists(Path.Combine(folder, "Portal", "css", "Starter.css")));
             Assert.False(Directory.Exists(Xml("Unpack", "Starter")));
-            Assert.NotNull(Load(Xml("SilverThemes.xml")).SelectSingleNode("//SilverTheme[@name='Starter']"));
+            Assert.Equal("Starter.css", Assert.Single(Load(Xml("SilverThemes.xml")).SelectNodes("//SilverTheme[@name='Starter']/@stylesheet").Cast<XmlNode>()).Value);
             Assert.Contains(application.Configuration.Themes, p => p.Name == "Starter");
             Assert.NotNull(Load(Xml("SilverApplication.xml")).SelectSingleNode("//Solution[@name='Starter']"));
             Assert.Contains(application.Configuration.Solutions, p => p.Name == "Starter");
@@ -301,6 +306,11 @@ namespace Silver.Application.Tests
             Assert.Equal("F5F63FC2-7055-4D73-A46A-8C63125962F3", users.SearchByUsername("bob").Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString);
             Assert.Equal("BF9B99E2-1AB8-424B-9E5C-CED242CE6252", users.SearchByUsername("ann").Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString);
             Assert.Equal(0, manager.MatchSolutionUsers("Unknown", ConfigurationStore.XmlDocument));
+
+            Assert.True(manager.CreateNewSolution("Fresh", Guid.NewGuid().ToString(), PartnerID, "Starter", "", "partner", true), Messages(manager));
+            application.SynchronizeSolution("Fresh", folder);
+            DatabaseValue("SilverCentral", "INSERT INTO [SilverUsers] ([UserID], [UserName], [Email], [Solution], [AccessControllerType]) VALUES ('" + Guid.NewGuid().ToString().ToUpper() + "', 'dan', 'dan@demo.example', 'Fresh', 'InternalUser')");
+            Assert.Equal(0, manager.MatchSolutionUsers("Fresh", ConfigurationStore.XmlDocument));
         }
 
         [Fact]

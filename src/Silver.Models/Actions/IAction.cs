@@ -12,8 +12,5 @@ namespace Silver.Models.Actions
     /// </summary>
     public class ActionModel : TrackedModel, IAction
     {
-        public string Name { get; set; }
-
-        public string BusinessEntity { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Silver.Models.Dashboard.Grid
 {
     /// <summary>
@@ -7,8 +5,5 @@ namespace Silver.Models.Dashboard.Grid
     /// </summary>
     public class GridLayoutModel : TrackedModel
     {
-        public string Name { get; set; }
-
-        public List<string> Columns { get; set; } = new List<string>();
     }
 }

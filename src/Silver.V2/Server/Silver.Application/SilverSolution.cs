@@ -119,7 +119,7 @@ namespace Silver.Application
                     SolutionConfigurations solConfigs = new SolutionConfigurations();
                     solConfigs.Building.Name = configuration.Name;
                     solConfigs.Building.Version = configuration.Version;
-                    buildingConfiguration = new BuildingConfiguration();
+                    buildingConfiguration = new BuildingConfiguration(solConfigs.Building);
                 }
 
                 var configurationEnricher = new ConfigurationEnricher(configuration.Name, configurationManager.ConfigurationFile);
