@@ -34,6 +34,7 @@ namespace Silver.Application
                 scale == other.scale &&
                 nullable == other.nullable &&
                 defaultValue == other.defaultValue &&
+                collation == other.collation &&
                 identitySeed == other.identitySeed &&
                 identityStep == other.identityStep &&
                 rowGuidCol == other.rowGuidCol;

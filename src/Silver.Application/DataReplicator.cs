@@ -97,6 +97,7 @@ namespace Silver.Application
             }
             else
             {
+                errors.AddRange(exactOnlineEntityTypes.Errors);
                 errors.Add(new Error(string.Format("ExactOnline topic {0} does not exist", sourceEntity)));
             }
 
@@ -197,7 +198,7 @@ namespace Silver.Application
                         foreach (ExactOnlineProperty sourceProperty in entityType.Properties)
                         {
                             ExactOnlineProperty targetProperty = targetProperties.Find(p => p.Name == sourceProperty.Name);
-                            if (targetProperty == null)
+                            if (targetProperty == null && GetSQLDataType(sourceProperty.Type).Length > 0)
                             {
                                 string def = sq.QualifyColumnName(sourceProperty.Name) + " ";
                                 def += GetSQLDataType(sourceProperty.Type);
@@ -222,6 +223,7 @@ namespace Silver.Application
                 }
                 catch (Exception ex)
                 {
+                    conn.Close();
                     errors.Add(new Error("DataReplicator.Replicate(): " + ex.Message));
                 }
 
@@ -316,6 +318,7 @@ namespace Silver.Application
                         }
                         catch (Exception ex)
                         {
+                            conn.Close();
                             errors.Add(new Error("Can not insert data into target table: " + ex.Message));
                         }
                     }
@@ -333,9 +336,10 @@ namespace Silver.Application
             }
             else
             {
-                log.AppendTextLine("Rows: " + ds.Tables[0].Rows.Count.ToString());
+                log.AppendTextLine("Rows: " + (ds != null ? ds.Tables[0].Rows.Count : 0).ToString());
             }
             log.AppendTextLine("");
+            lRetval = (errors.Count == 0 && ds != null);
             return lRetval;
         }
 
@@ -532,6 +536,8 @@ namespace Silver.Application
             {
                 lst.Add(new ExactOnlineProperty((string)row["ColumnName"], GetEdmType((System.Type)row["DataType"]), (bool)row["AllowDBNull"]));
             }
+            dr.Close();
+            cnDB.Close();
             return lst;
         }
 

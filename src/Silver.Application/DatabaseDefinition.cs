@@ -72,7 +72,7 @@ namespace Silver.Application
         {
             if (oleDBType == OLEDBTYPES.MSSQLSERVER)
             {
-                OleDbConnection connection = new OleDbConnection(connectionString);
+                using OleDbConnection connection = new OleDbConnection(connectionString);
                 databaseName = connection.Database;
                 connection.Open();
 
@@ -122,6 +122,7 @@ namespace Silver.Application
                 {
                     engineEdition = (int)databaseReader["EngineEdition"];
                 }
+                databaseReader.Close();
 
                 OleDbDataReader tablesReader = tablesCommand.ExecuteReader();
                 while (tablesReader.Read())
@@ -464,7 +465,7 @@ namespace Silver.Application
                 builder.AppendSelect("i.type", "Type");
                 builder.AppendSelect("(CASE WHEN i.type = 1 THEN 1 ELSE 0 END)", "IsClustered");
                 builder.AppendSelect("i.is_primary_key", "IsPrimaryKey");
-                builder.AppendSelect("i.is_unique_constraint", "IsUnique");
+                builder.AppendSelect("i.is_unique", "IsUnique");
                 builder.AppendSelect("ic.is_descending_key", "IsDescending");
 
                 builder.AppendFrom("sys.objects", "o");
@@ -502,6 +503,9 @@ namespace Silver.Application
 
         private void ExportCreateScripts(string scriptDirectory, List<string> objectNames, string objectType, string objectTypeDescription)
         {
+            // The names could not be read: keep the existing scripts
+            if (objectNames == null) return;
+
             // Clear out obselete scripts from the export directory
             if (OnDeletedScript != null)
             {
@@ -615,9 +619,10 @@ namespace Silver.Application
                         scriptCommand.Parameters.Add(new OleDbParameter("@ObjectName", System.Data.OleDb.OleDbType.VarWChar) { Value = objectName });
 
 
-                        scriptCommand.Connection = new OleDbConnection(connectionString);
+                        using OleDbConnection scriptConnection = new OleDbConnection(connectionString);
+                        scriptCommand.Connection = scriptConnection;
                         scriptCommand.Connection.Open();
-                        OleDbDataReader scriptReader = scriptCommand.ExecuteReader();
+                        using OleDbDataReader scriptReader = scriptCommand.ExecuteReader();
                         using (StreamWriter scriptWriter = new StreamWriter(scriptPath, false))
                         {
                             scriptWriter.WriteLine("IF NOT EXISTS(SELECT 1 FROM sysobjects WHERE id=OBJECT_ID('" + objectName + "') AND xType = 'U')");
@@ -635,9 +640,10 @@ namespace Silver.Application
                     {
                         OleDbCommand scriptCommand = new OleDbCommand("sp_helptext [" + objectName.Replace("]", "]]") + "]");
 
-                        scriptCommand.Connection = new OleDbConnection(connectionString);
+                        using OleDbConnection scriptConnection = new OleDbConnection(connectionString);
+                        scriptCommand.Connection = scriptConnection;
                         scriptCommand.Connection.Open();
-                        OleDbDataReader scriptReader = scriptCommand.ExecuteReader();
+                        using OleDbDataReader scriptReader = scriptCommand.ExecuteReader();
                         using (StreamWriter scriptWriter = new StreamWriter(scriptPath, false))
                         {
                             switch (objectType)
@@ -691,7 +697,8 @@ namespace Silver.Application
             try
             {
                 OleDbCommand query = new OleDbCommand();
-                query.Connection = new OleDbConnection(connectionString);
+                using OleDbConnection connection = new OleDbConnection(connectionString);
+                query.Connection = connection;
 
                 string sqlText = "select name from sysobjects where xType = ? order by name";
 
@@ -699,7 +706,7 @@ namespace Silver.Application
                 query.Parameters.Add(new OleDbParameter("@ObjectType", System.Data.OleDb.OleDbType.VarWChar) { Value = objectType });
 
                 query.Connection.Open();
-                OleDbDataReader reader = query.ExecuteReader();
+                using OleDbDataReader reader = query.ExecuteReader();
                 while (reader.Read())
                 {
                     objectNames.Add(reader["name"].ToString());
@@ -709,6 +716,7 @@ namespace Silver.Application
             catch (Exception e)
             {
                 errors.Add(new Error("DatabaseDefinition.GetObjectNames(" + objectType + "): " + e.Message));
+                objectNames = null;
             }
 
             return objectNames;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Data.OleDb;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using System.Text.RegularExpressions;
@@ -82,11 +83,15 @@ namespace Silver.Application
             XmlDocument templatesDoc = new XmlDocument();
             templatesDoc.Load(Path.Combine(rootDirectory, "Templates", "Templates.xml"));
             XmlNode templateNode = templatesDoc.SelectSingleNode("Templates/Template[@name='" + templateName + "']");
-            SilverTemplateConfiguration sourceSolution = new SilverTemplateConfiguration(templateNode);
+            SilverTemplateConfiguration sourceSolution = templateNode != null ? new SilverTemplateConfiguration(templateNode) : null;
             if (sourceSolution != null)
                 LogLine(deployLogDir, deployLogFile, false, "Template found for " + templateName, false);
             else
+            {
                 LogLine(deployLogDir, deployLogFile, false, "Template not found for " + templateName, false);
+                LogLine(deployLogDir, deployLogFile, false, "Deployment Finished", true);
+                return false;
+            }
             solutionID = solutionID.ToUpper();
             string sourceSolutionID = templateNode.Attributes["sourceSolutionID"].Value;
             string templateID = templateNode.Attributes["id"].Value;
@@ -541,7 +546,7 @@ namespace Silver.Application
                                 {
                                     List<string> failedCommands = new List<string>();
                                     // copy and run scripts
-                                    SqlConnection connection = new SqlConnection("Server=" + server + ";Integrated security=SSPI;database=" + dbName);
+                                    using SqlConnection connection = new SqlConnection("Server=" + server + ";Integrated security=SSPI;database=" + dbName);
                                     connection.Open();
                                     foreach (XmlNode scriptNode in scriptNodes)
                                     {
@@ -561,7 +566,8 @@ namespace Silver.Application
 
                                                 catch
                                                 {
-                                                    failedCommands.Add(scriptText);
+                                                    // queue the failed batch and the batches after it, to retry them in order
+                                                    failedCommands.AddRange(commands.SkipWhile(p => p != cmd).Where(p => p.Trim() != ""));
                                                     fileSucceeded = false;
                                                     break;
                                                 }
@@ -946,7 +952,7 @@ namespace Silver.Application
                         {
                             List<string> failedCommands = new List<string>();
                             // copy and run scripts
-                            SqlConnection connection = new SqlConnection(CreateSQLConnectionString(serverName, databaseName));
+                            using SqlConnection connection = new SqlConnection(CreateSQLConnectionString(serverName, databaseName));
                             connection.Open();
                             foreach (TemplateDatabaseScript script in scriptList)
                             {
@@ -964,7 +970,8 @@ namespace Silver.Application
                                         }
                                         catch (Exception)
                                         {
-                                            failedCommands.Add(scriptText);
+                                            // queue the failed batch and the batches after it, to retry them in order
+                                            failedCommands.AddRange(commands.SkipWhile(p => p != cmd).Where(p => p.Trim() != ""));
                                             break;
                                         }
                                     }
@@ -1161,7 +1168,7 @@ namespace Silver.Application
                                                 // when mutiple scripts fail, retry by loop algoritm
                                                 if (iteration < 25)
                                                 {
-                                                    failscripts.Add(script);
+                                                    failscripts.Add(new KeyValuePair<string, string>(script.Key, cmd));
                                                 }
                                                 else
                                                 {
@@ -1334,8 +1341,9 @@ namespace Silver.Application
                     {
                         silverApplication.ReloadSolution(solutionName, null);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        errors.Add(new Error("UpdateSolution: Can not reload solution '" + solutionName + "': " + e.Message));
                     }
                 }
                 solutionConfig.ReloadTheme(silverApplication.Configuration.ApplicationDocument);
@@ -2179,7 +2187,7 @@ namespace Silver.Application
                                 string command = "DROP DATABASE [" + databaseName.Replace("]", "]]") + "]";
                                 sb["Initial Catalog"] = "master";
 
-                                OleDbConnection connection = new OleDbConnection(sb.ConnectionString);
+                                using OleDbConnection connection = new OleDbConnection(sb.ConnectionString);
                                 OleDbCommand oleDbCommand = new OleDbCommand(command, connection);
                                 connection.Open();
                                 oleDbCommand.ExecuteNonQuery();
@@ -2406,7 +2414,7 @@ namespace Silver.Application
 
                     MoveDirectory(Path.Combine(tmpDir, "ExportTemplates"), Path.Combine(appSilverDir, "ExportTemplates"));
                     MoveDirectory(Path.Combine(tmpDir, "PrintingTemplates"), Path.Combine(appSilverDir, "PrintingTemplates"));
-                    MoveDirectory(Path.Combine(tmpDir, solutionName), Path.Combine(portalsolutionDir, solutionName));
+                    MoveDirectory(Path.Combine(tmpDir, solutionName), portalsolutionDir);
 
                     MoveFile(appBuildingMenuFile, Path.Combine(appXmlDir, Path.GetFileName(appBuildingMenuFile)));
                     MoveFile(appCirclesFile, Path.Combine(appXmlDir, Path.GetFileName(appCirclesFile)));
@@ -2720,7 +2728,7 @@ namespace Silver.Application
             bool result = false;
             try
             {
-                SqlConnection conn = new SqlConnection(CreateSQLConnectionString(serverName, "master"));
+                using SqlConnection conn = new SqlConnection(CreateSQLConnectionString(serverName, "master"));
                 string createCommandString = "CREATE DATABASE [" + databaseName.Replace("]", "]]") + "]";
                 SqlCommand createCommand = new SqlCommand(createCommandString, conn);
                 conn.Open();
@@ -2793,6 +2801,7 @@ namespace Silver.Application
                                     try
                                     {
                                         int rw = 0;
+                                        passed = false;
                                         dbc.Open();
                                         // check if there is a single user
                                         SilverQueryBuilder query = new SilverQueryBuilder("MSSQLSERVER", true);

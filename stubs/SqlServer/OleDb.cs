@@ -49,7 +49,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbConnection
+    public class OleDbConnection : IDisposable
     {
         private SqlServerEngine engine;
 
@@ -81,6 +81,11 @@ namespace System.Data.OleDb
         public void Close()
         {
             engine.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
     }
 

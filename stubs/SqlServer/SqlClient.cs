@@ -34,7 +34,7 @@ namespace Microsoft.Data.SqlClient
     {
     }
 
-    public class SqlConnection
+    public class SqlConnection : IDisposable
     {
         private SqlServerEngine engine;
 
@@ -56,6 +56,11 @@ namespace Microsoft.Data.SqlClient
         public void Close()
         {
             engine.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
     }
 

@@ -122,6 +122,17 @@ namespace Silver.Application.Tests
             Assert.Equal(new[] { "ALTER Name", "DROP IX_Employees_Department", "ADD IX_Employees_Department" }, Modifications(employees));
             Assert.Equal(employees.Indexes[1], employees.TableModifications[2].Index);
             Assert.NotSame(employees.Indexes[1], employees.TableModifications[2].Index);
+
+            // an index whose keys differ from the template's, with no column altered
+            solution = Compare(p => Table(p, "Employees").Indexes[1].IndexKeys.RemoveAt(1));
+            Assert.Equal(new[] { "DROP IX_Employees_Department", "ADD IX_Employees_Department" }, Modifications(Table(solution, "Employees")));
+
+            // a column whose collation differs from the template's
+            solution = Compare(p => Table(p, "Departments").Columns[1].Collation = "Latin1_General_BIN");
+            Assert.Equal(new[] { "ALTER Name" }, Modifications(Table(solution, "Departments")));
+            StringWriter writer = new StringWriter();
+            new DatabaseUpdateScripter(writer).UpdateDatabase(solution);
+            Assert.Contains("ALTER COLUMN [Name]nvarchar(50) COLLATE Latin1_General_CI_AS NOT NULL", writer.ToString());
         }
 
         [Fact]
@@ -135,7 +146,7 @@ namespace Silver.Application.Tests
             Assert.Equal(new[]
             {
                 "IF NOT EXISTS(SELECT * FROM sys.indexes WHERE object_id = OBJECT_ID(N'[dbo].[Departments]') AND is_primary_key = 1)" + Environment.NewLine +
-                "ALTER TABLE [dbo].[Departments] ADD PRIMARY KEY CLUSTERED" + Environment.NewLine +
+                "ALTER TABLE [dbo].[Departments] ADD CONSTRAINT [PK_Departments] PRIMARY KEY CLUSTERED" + Environment.NewLine +
                 "([DepartmentID] ASC) ON [PRIMARY]",
                 "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = OBJECT_ID(N'[dbo].[Employees]') AND name = N'IX_Employees_Department')" + Environment.NewLine +
                 "DROP INDEX [IX_Employees_Department] ON [dbo].[Employees]",
@@ -179,6 +190,13 @@ namespace Silver.Application.Tests
             Assert.StartsWith("DatabaseUpdater error: ", Assert.Single(executer.Errors).Message);
 
             Assert.Contains("no such column: int", Assert.Throws<OleDbException>(() => definition.LoadDefinition()).Message);
+
+            // the object names can not be read: the scripts that are there stay
+            string scripts = Sample.NewFolder();
+            File.WriteAllText(Path.Combine(scripts, "Data_Employees_table.sql"), "");
+            definition.OnDeletedScript += (sender, e) => { };
+            definition.ExportCreateScripts(scripts);
+            Assert.True(File.Exists(Path.Combine(scripts, "Data_Employees_table.sql")));
         }
     }
 }

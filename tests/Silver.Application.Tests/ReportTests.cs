@@ -14,11 +14,18 @@ namespace Silver.Application.Tests
         private static readonly Guid Card = Guid.Parse("CA4011EA-D4E5-4F96-AF36-273DA705E295");
         private static readonly Guid DepartmentList = Guid.Parse("471870EA-845B-49E2-AEBC-905184209BE8");
 
-        private static ReportInstanceManager Manager()
+        private static ReportInstanceManager Manager(string addedBusinessEntity = null)
         {
             string folder = Path.Combine(Sample.Root, "app", "Xml");
             XmlDocument definitions = new XmlDocument();
             definitions.Load(Path.Combine(folder, "ReportDefinitions", "Demo_Reports.xml"));
+            if (addedBusinessEntity != null)
+            {
+                XmlElement businessEntity = definitions.CreateElement("BusinessEntity");
+                businessEntity.SetAttribute("name", addedBusinessEntity);
+                XmlNode businessEntities = definitions.SelectSingleNode("//ReportDefinition[@definitionID='" + Card.ToString().ToUpper() + "']/BusinessEntities");
+                businessEntities.PrependChild(businessEntity);
+            }
             XmlDocument configuration = new XmlDocument();
             configuration.Load(Path.Combine(folder, "Demo_Solution.xml"));
             List<Report> reports = configuration.SelectNodes("SilverConfiguration/Reports/Report").Cast<XmlNode>().Select(p => new Report(p)).ToList();
@@ -57,6 +64,9 @@ namespace Silver.Application.Tests
             Assert.NotSame(card.ReportDefinition.DomainSumatra, card.DomainSumatra);
             Assert.NotNull(card.DomainMSSR);
             Assert.Empty(manager.GetBusinesEntityReports("Department"));
+
+            // the card also names a business entity that the solution does not have
+            Assert.Equal("Employee", Manager("Unknown").GetReport(Card, "Employee").BusinessEntityConfiguration.Name);
         }
 
         [Fact]

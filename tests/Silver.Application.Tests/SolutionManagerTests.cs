@@ -58,6 +58,16 @@ namespace Silver.Application.Tests
             return value;
         }
 
+        /// <summary>
+        /// Puts the template's index batch before the tables it needs, so that it only runs when retried
+        /// </summary>
+        private void IndexBeforeTables()
+        {
+            string script = Path.Combine(folder, "Templates", "Starter", "Starter_Tables.sql");
+            string index = "CREATE INDEX [IX_Employees_Department] ON [Employees] ([DepartmentID], [Name] DESC)\nGO\n";
+            File.WriteAllText(script, index + File.ReadAllText(script).Replace(index, ""));
+        }
+
         private static string Messages(SolutionManager manager)
         {
             return string.Join("|", manager.Errors.Select(p => p.Message));
@@ -68,6 +78,7 @@ namespace Silver.Application.Tests
         {
             SolutionManager manager = Start();
             string id = Guid.NewGuid().ToString();
+            IndexBeforeTables();
 
             Assert.True(manager.CreateNewSolution("Fresh", id, PartnerID, "Starter", "", "partner", true));
 
@@ -94,6 +105,11 @@ namespace Silver.Application.Tests
             Assert.Contains("Template found for Starter", log);
             Assert.Contains("DatabaseScripts were executed", log);
             Assert.Contains("Deployment Finished", log);
+
+            // a first-user script that gives two users links none of them
+            File.AppendAllText(Path.Combine(folder, "Templates", "Starter", "Starter_FirstUser.sql"), "INSERT INTO [dbo].[Employees] ([EmployeeID], [Name], [Active]) VALUES ('" + Guid.NewGuid() + "', 'Second', 1)\nGO\n");
+            Assert.True(manager.CreateNewSolution("Twin", Guid.NewGuid().ToString(), PartnerID, "Starter", "", "partner", true));
+            Assert.Equal("E1A1C2D3-0000-4000-8000-000000000001", new SilverUserController(facade).SearchByUsername("partner").Data.Property(C.COLUMNNAME_USERS_USERCONTROLLERID).ValueToString.ToUpper());
         }
 
         [Fact]
@@ -108,6 +124,9 @@ namespace Silver.Application.Tests
 
             Assert.False(manager.CreateNewSolution("a/b", Guid.NewGuid().ToString(), PartnerID, "Starter", "", "partner", true));
             Assert.Equal("CreateNewSolution: Solution or template name is not a valid name.", Messages(manager));
+
+            Assert.False(manager.CreateNewSolution("Other", Guid.NewGuid().ToString(), PartnerID, "Missing", "", "partner", true));
+            Assert.Contains("Template not found for Missing", File.ReadAllText(Directory.GetFiles(Xml("Deploy"), "Other_*.txt").Single()));
         }
 
         [Fact]
@@ -124,6 +143,7 @@ namespace Silver.Application.Tests
             string solutionFile = Path.Combine(folder, "Templates", "Starter", "Starter_Solution.xml");
             File.WriteAllText(solutionFile, File.ReadAllText(solutionFile).Replace("<BusinessController name=\"Employees\">", "<BusinessController name=\"Staff\">"));
             SilverSolution archive = application.Solutions.Find(p => p.Configuration.Name == "Archive");
+            IndexBeforeTables();
 
             Assert.True(manager.UpdateSolution("Archive"), Messages(manager));
 
@@ -259,6 +279,8 @@ namespace Silver.Application.Tests
             File.WriteAllText(Path.Combine(files, "Starter_Building.xml"), "<Building />");
             File.Copy(Path.Combine(template, "SilverThemes.xml"), Path.Combine(files, "SilverTheme.xml"));
             File.Copy(Path.Combine(template, "Starter.css"), Path.Combine(files, "Starter.css"));
+            Directory.CreateDirectory(Xml("Unpack", "Starter", "Starter"));
+            File.Copy(Path.Combine(template, "UXFiles", "start.html"), Xml("Unpack", "Starter", "Starter", "start.html"));
             XmlDocument node = new XmlDocument();
             node.AppendChild(node.CreateElement("SolutionNode"));
             SilverSolutionConfiguration starter = new SilverSolutionConfiguration(folder) { Name = "Starter", ID = "31FBEC0B-3ED9-40A7-A912-1E282DA5BF07", Version = "1.0", BusinessControllersConfigurationFile = "Starter_Solution.xml" };
@@ -275,6 +297,7 @@ namespace Silver.Application.Tests
             Assert.True(manager.UnpackSolutionComplete("Starter", false), Messages(manager));
 
             Assert.True(File.Exists(Xml("Starter_Solution.xml")) && File.Exists(Xml("Starter_Circles.xml")) && File.Exists(Path.Combine(folder, "Portal", "css", "Starter.css")));
+            Assert.True(File.Exists(Path.Combine(folder, "Portal", "Solutions", "Starter", "start.html")));
             Assert.False(Directory.Exists(Xml("Unpack", "Starter")));
             Assert.Equal("Starter.css", Assert.Single(Load(Xml("SilverThemes.xml")).SelectNodes("//SilverTheme[@name='Starter']/@stylesheet").Cast<XmlNode>()).Value);
             Assert.Contains(application.Configuration.Themes, p => p.Name == "Starter");

@@ -101,7 +101,7 @@ namespace Silver.Application
             {
                 sb.AppendFormat("IF NOT EXISTS(SELECT * FROM sys.indexes WHERE object_id = OBJECT_ID(N'{0}') AND is_primary_key = 1)", EscapeLiteral(qualifiedTableName));
                 sb.AppendLine();
-                sb.AppendFormat("ALTER TABLE {0} ADD PRIMARY KEY {1}", qualifiedTableName, clustered);
+                sb.AppendFormat("ALTER TABLE {0} ADD CONSTRAINT {1} PRIMARY KEY {2}", qualifiedTableName, qualifiedIndexName, clustered);
                 sb.AppendLine();
             }
             else
@@ -186,6 +186,8 @@ namespace Silver.Application
                 if (column.Scale > 0) sb.Append(" (" + column.Precision.ToString() + "," + column.Scale.ToString() + ")");
                 else sb.Append(" (" + column.Precision.ToString() + ")");
             }
+
+            if (column.Collation.Length > 0) sb.Append(" COLLATE " + column.Collation);
 
             if (column.Nullable) sb.Append(" NULL");
             else sb.Append(" NOT NULL");

@@ -144,13 +144,13 @@ namespace Silver.Application
                             clonedIndex.IsPrimary = solutionIndex.IsPrimary; // copy to allow comparison
                             clonedIndex.IsClustered = solutionIndex.IsClustered; // copy to allow comparison
 
-                            if (!solutionIndex.Equals(clonedIndex))
+                            if (!solutionIndex.Equals(templateIndex))
                             {
-                                if (solutionIndex.IsPrimary != clonedIndex.IsPrimary && !supportsPrimaryIndexChanges)
+                                if (solutionIndex.IsPrimary != templateIndex.IsPrimary && !supportsPrimaryIndexChanges)
                                 {
                                     check = new Error(string.Format(GetTranslation("Changing the primary index is not supported: {0}.{1}"), solutionTable.TableName, solutionIndex.IndexName));
                                 }
-                                else if (solutionIndex.IsClustered != clonedIndex.IsClustered && !supportsClusteredIndexChanges)
+                                else if (solutionIndex.IsClustered != templateIndex.IsClustered && !supportsClusteredIndexChanges)
                                 {   
                                     check = new Error(string.Format(GetTranslation("Changing the clustered index is not supported: {0}.{1}"), solutionTable.TableName, solutionIndex.IndexName));
                                 }
@@ -158,7 +158,7 @@ namespace Silver.Application
 
                             if (check == null)
                             {
-                                if (solutionIndex.IndexKeysContains(solutionTable.TableModifications))
+                                if (!solutionIndex.Equals(clonedIndex) || solutionIndex.IndexKeysContains(solutionTable.TableModifications))
                                 {
                                     if(!solutionTable.TableModifications.Exists(p=>p.Index != null && p.Index.IndexName == solutionIndex.IndexName && p.TableModifier == TableModifier.DROP))
                                         solutionTable.TableModifications.Add(new TableModification(TableModifier.DROP, solutionIndex));

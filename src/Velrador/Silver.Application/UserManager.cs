@@ -62,7 +62,7 @@ namespace Silver.Application
             {
                 SilverSolutionConfiguration solutionConfiguration = applicationConfiguration.Solutions.Find(p => p.Name == solutionName);
 
-                MailMessage mailMessage = new(solutionConfiguration.MailFromAddress, emailTo);
+                using MailMessage mailMessage = new(solutionConfiguration.MailFromAddress, emailTo);
 
                 mailMessage.Subject = "Account created";
                 mailMessage.Subject = subject;
@@ -83,7 +83,7 @@ namespace Silver.Application
                 {
                     // Send email
                     //
-                    SmtpClient smtpClient = new(solutionConfiguration.SmtpServerAddress, solutionConfiguration.SmtpServerPort);
+                    using SmtpClient smtpClient = new(solutionConfiguration.SmtpServerAddress, solutionConfiguration.SmtpServerPort);
                     smtpClient.EnableSsl = solutionConfiguration.EnableSSL;
                     smtpClient.Credentials = new NetworkCredential(solutionConfiguration.SmtpServerUsername, solutionConfiguration.SmtpServerPassword, solutionConfiguration.SmtpServerUserDomain);
                     smtpClient.Send(mailMessage);
@@ -129,13 +129,13 @@ namespace Silver.Application
 
                 if (solutionConfiguration != null && solutionConfiguration.SmtpServerAddress.Length > 0)
                 {
-                    MailMessage mailMessage = new MailMessage(solutionConfiguration.MailFromAddress, emailAddress);
+                    using MailMessage mailMessage = new MailMessage(solutionConfiguration.MailFromAddress, emailAddress);
 
                     mailMessage.Subject = "Reset password";
                     mailMessage.Body = this.ResetPasswordMessageBody(userID, resetGuid, userName, solutionName, userHostAdress);
                     mailMessage.IsBodyHtml = true;
 
-                    SmtpClient smtpClient = new SmtpClient(solutionConfiguration.SmtpServerAddress, solutionConfiguration.SmtpServerPort);
+                    using SmtpClient smtpClient = new SmtpClient(solutionConfiguration.SmtpServerAddress, solutionConfiguration.SmtpServerPort);
                     smtpClient.EnableSsl = solutionConfiguration.EnableSSL;
                     smtpClient.Credentials = new NetworkCredential(solutionConfiguration.SmtpServerUsername, solutionConfiguration.SmtpServerPassword, solutionConfiguration.SmtpServerUserDomain);
 
@@ -149,13 +149,13 @@ namespace Silver.Application
                     {
                         SilverUserManagement user = this.applicationConfiguration.SilverUserManagement;
 
-                        MailMessage mailMessage = new MailMessage(user.MailFromAddress, emailAddress);
+                        using MailMessage mailMessage = new MailMessage(user.MailFromAddress, emailAddress);
 
                         mailMessage.Subject = "Reset password";
                         mailMessage.Body = this.ResetPasswordMessageBody(userID, resetGuid, userName, solutionName, userHostAdress);
                         mailMessage.IsBodyHtml = true;
 
-                        SmtpClient smtpClient = new SmtpClient(user.SmtpServerAddress, user.SmtpServerPort);
+                        using SmtpClient smtpClient = new SmtpClient(user.SmtpServerAddress, user.SmtpServerPort);
                         smtpClient.EnableSsl = user.EnableSSL;
                         smtpClient.Credentials = new NetworkCredential(user.SmtpServerUsername, user.SmtpServerPassword, user.SmtpServerUserDomain);
 
@@ -248,7 +248,7 @@ namespace Silver.Application
                 emailTemplateFileName = Path.Combine(this.applicationFolder, "EmailTemplates", solutionConfig.LostPasswordEmailTemplate);
             }
 
-            string strResetPasswordURL = this.applicationBaseURL + "resetpassword?UserId=" + userID.ToString() + "&Guid=" + resetGuid.ToString();
+            string strResetPasswordURL = this.applicationBaseURL + "/resetpassword?UserId=" + userID.ToString() + "&Guid=" + resetGuid.ToString();
 
             // Read email template
             //

@@ -38,7 +38,11 @@ namespace Silver.Application
                 }
                 foreach (ReportBusinessEntity reportBusinessEntity in reportDefinition.BusinessEntities)
                 {
-                    this.businessEntityConfigurations.Add(configurationEnricher.GetBusinessEntity(reportBusinessEntity.BusinessEntity));
+                    BusinessEntityConfiguration businessEntityConfiguration = configurationEnricher.GetBusinessEntity(reportBusinessEntity.BusinessEntity);
+                    if (businessEntityConfiguration != null)
+                    {
+                        this.businessEntityConfigurations.Add(businessEntityConfiguration);
+                    }
                 }
             }
         }

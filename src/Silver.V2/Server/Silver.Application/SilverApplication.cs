@@ -304,7 +304,7 @@ namespace Silver.Application
             Console.WriteLine("Loading SilverSolution " + solutionConfiguration.Name);
             if (solutionConfiguration.Errors.Count > 0)
             {
-                SendMailToSilverSupport(String.Format("Error loading solution [{0}]", System.Net.WebUtility.HtmlEncode(solutionConfiguration.Name)), solutionConfiguration.Errors);
+                SendMailToSilverSupport(String.Format("Error loading solution [{0}]", solutionConfiguration.Name), solutionConfiguration.Errors);
             }
             else
             {
@@ -317,7 +317,7 @@ namespace Silver.Application
                     if (solution.Errors.Count > 0)
                     {
                         solution.Errors.LogErrors();
-                        SendMailToSilverSupport(String.Format("Error instantiating solution [{0}]", System.Net.WebUtility.HtmlEncode(solutionConfiguration.Name)), solution.Errors);
+                        SendMailToSilverSupport(String.Format("Error instantiating solution [{0}]", solutionConfiguration.Name), solution.Errors);
                     }
                     else
                     {
