@@ -66,7 +66,7 @@ namespace Silver.Application
 
         #endregion
 
-        #region Public methodss
+        #region Public methods
 
         public bool LoadDefinition()
         {
@@ -306,7 +306,7 @@ namespace Silver.Application
 
         public string EngineEditionName
         {
-            get { return oleDBType == "MSSQLSERVER" ? 
+            get { return oleDBType == OLEDBTYPES.MSSQLSERVER ? 
                     (engineEdition == 1 ? "Personal" : 
                     (engineEdition == 2 ? "Standard" : 
                     (engineEdition == 3 ? "Enterprise" :

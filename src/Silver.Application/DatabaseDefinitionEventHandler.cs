@@ -1,7 +1,7 @@
 namespace Silver.Application
 {
 
-    #region Class AppHelp
+    #region Delegate: DatabaseDefinitionEventHandler
 
     /// <summary>
     /// Delegate for database definition query events
@@ -10,6 +10,6 @@ namespace Silver.Application
     /// <param name="args"></param>
     public delegate void DatabaseDefinitionEventHandler(object sender, DatabaseDefinitionEventArgs args);
 
-    #endregion Class AppHelp
+    #endregion Delegate: DatabaseDefinitionEventHandler
 
 }

@@ -78,7 +78,7 @@ namespace Silver.Application
             string deployLogFile = Path.Combine(deployLogDir, solutionName + "_" + DateTime.Now.ToString("yyyyMMddhhmm") + ".txt");
             LogLine(deployLogDir, deployLogFile, true, "Deployment Started", false);
             bool createOK = true;
-            bool error = true;
+            bool succeeded = true;
 
             XmlDocument templatesDoc = new XmlDocument();
             templatesDoc.Load(Path.Combine(rootDirectory, "Templates", "Templates.xml"));
@@ -529,7 +529,7 @@ namespace Silver.Application
                         string dbIdentifier = dnode.Attributes["identifier"].Value;
                         string dbType = dnode.Attributes["databaseType"].Value;
 
-                        if (dbType == "MSSQLSERVER")
+                        if (dbType == OLEDBTYPES.MSSQLSERVER)
                         {
                             if (CreateDatabase(server, dbName, deployLogDir, deployLogFile)) // always try to create database
                             {
@@ -552,7 +552,6 @@ namespace Silver.Application
                                     {
                                         string fileName = scriptNode.Attributes["fileName"].Value;
                                         string scriptText = System.IO.File.ReadAllText(Path.Combine(sourceDir, fileName));
-                                        SqlCommand command = new SqlCommand(scriptText, connection);
                                         IEnumerable<String> commands = Regex.Split(scriptText, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                         bool fileSucceeded = true;
                                         foreach (string cmd in commands)
@@ -635,7 +634,7 @@ namespace Silver.Application
                             }
                             else
                             {
-                                error = false;
+                                succeeded = false;
                             }
                         }
                     }
@@ -713,11 +712,11 @@ namespace Silver.Application
             }
             else
             {
-                error = false;
+                succeeded = false;
                 LogLine(deployLogDir, deployLogFile, false, "Prevalidation succeeded. The information supplied is not valid.", false);
                 LogLine(deployLogDir, deployLogFile, false, "Deployment Finished", true);
             }
-            return error;
+            return succeeded;
         }
 
         /// <summary>
@@ -763,10 +762,10 @@ namespace Silver.Application
             SilverTemplateController templateController = null;
             SilverBusinessEntity sbeSolution = null;
             SilverBusinessEntity sbeTemplate = null;
-            SilverBusinessEntity sbeRequestedSolution = null;
+            SilverBusinessEntity sbeSourceSolution = null;
             Guid? templateID = null;
             Guid? requestedSolutionID = null;
-            Guid? templateSolutionID = null;
+            Guid? sourceTemplateID = null;
             Guid? sourceSolutionID = null;
             XmlDocument solutionTheme = null;
             string templateName = "";
@@ -776,7 +775,7 @@ namespace Silver.Application
             bool templateHasCustomTheme = false;
             bool templateIsSilverSolution = false;
             string solutionDir = Path.Combine(rootDirectory, "Xml");
-            string expTemplateDir = Path.Combine(rootDirectory, "Xml", "ReportDefinitions");
+            string reportDefinitionDir = Path.Combine(rootDirectory, "Xml", "ReportDefinitions");
             string portalDir = Path.Combine(rootDirectory, "Portal", "css");
             string templateDir = Path.Combine(rootDirectory, "Templates");
             string templateSourceDir = "";
@@ -814,8 +813,8 @@ namespace Silver.Application
                 {
                     requestedSolutionID = (Guid?)sbeSolution.Data.KeyProperty.Value;
                     templateID = (Guid?)sbeSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_TEMPLATEID).Value;
-                    templateSolutionID = (Guid?)sbeSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOURCETEMPLATEID).Value;
-                    if (templateID.HasValue && templateID == templateSolutionID)
+                    sourceTemplateID = (Guid?)sbeSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOURCETEMPLATEID).Value;
+                    if (templateID.HasValue && templateID == sourceTemplateID)
                     {
                         // solution is created from template
 
@@ -825,10 +824,10 @@ namespace Silver.Application
                             templateName = sbeTemplate.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_TEMPLATENAME).ValueToString;
                             templateIsSilverSolution = (silverApplication.Configuration.Solutions.Find(delegate (SilverSolutionConfiguration p) { return p.Name == templateName; }) != null);
 
-                            sbeRequestedSolution = solutionController.SearchEntity(templateName);
-                            if (sbeRequestedSolution != null)
+                            sbeSourceSolution = solutionController.SearchEntity(templateName);
+                            if (sbeSourceSolution != null)
                             {
-                                sourceSolutionID = (Guid?)sbeRequestedSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONID).Value;
+                                sourceSolutionID = (Guid?)sbeSourceSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONID).Value;
                             }
                             else
                             {
@@ -958,7 +957,6 @@ namespace Silver.Application
                             {
                                 string scriptSourceFileName = Path.Combine(templateSourceDir, script.Filename);
                                 string scriptText = System.IO.File.ReadAllText(scriptSourceFileName);
-                                SqlCommand command = new SqlCommand(scriptText, connection);
                                 IEnumerable<String> commands = Regex.Split(scriptText, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 foreach (string cmd in commands)
                                 {
@@ -1042,12 +1040,12 @@ namespace Silver.Application
                 {
                     // update supported themes
 
-                    string targetThemef = Path.Combine(solutionDir, "SilverThemes.xml");
+                    string targetThemesFile = Path.Combine(solutionDir, "SilverThemes.xml");
                     if (solutionTheme != null)
                     {
                         // merge the template theme into SilverThemes.xml
                         XmlDocument destinationThemes = new XmlDocument();
-                        destinationThemes.Load(targetThemef);
+                        destinationThemes.Load(targetThemesFile);
                         XmlNode solutionThemeNode = destinationThemes.SelectSingleNode("SilverThemes/SilverTheme[@name='" + solutionThemeName + "']");
                         if (solutionThemeNode != null & templateHasCustomTheme)
                         {
@@ -1058,7 +1056,7 @@ namespace Silver.Application
                         if (solutionThemeNode == null)
                         {
                             destinationThemes.SelectSingleNode("SilverThemes").AppendChild(destinationThemes.ImportNode(solutionTheme.SelectSingleNode("SilverTheme"), true));
-                            destinationThemes.Save(targetThemef);
+                            destinationThemes.Save(targetThemesFile);
                         }
                     }
                 }
@@ -1067,7 +1065,7 @@ namespace Silver.Application
                 {
                     // only copy report definition when local solution is based, as ReportDefinitions folder is not solution dependend
                     if (File.Exists(Path.Combine(templateSourceDir, templateConfig.ReportDefinitionsFile)))
-                        FileCopy(templateSourceDir, templateConfig.ReportDefinitionsFile, expTemplateDir, templateConfig.ReportDefinitionsFile);
+                        FileCopy(templateSourceDir, templateConfig.ReportDefinitionsFile, reportDefinitionDir, templateConfig.ReportDefinitionsFile);
                 }
 
                 string solutionfile = Path.Combine(solutionDir, solutionConfig.BusinessControllersConfigurationFile);
@@ -1089,8 +1087,8 @@ namespace Silver.Application
 
                 if (this.errors.Count == 0)
                 {
-                    SolutionDatabases supplierDBS = new SolutionDatabases(templateConfig, templateDir);
-                    SolutionUpdater upd = new SolutionUpdater(supplierDBS);
+                    SolutionDatabases templateDatabases = new SolutionDatabases(templateConfig, templateDir);
+                    SolutionUpdater upd = new SolutionUpdater(templateDatabases);
 
                     foreach (SilverSolutionDomainOleDB oleDB in solutionConfig.Domains.OleDB)
                     {
@@ -1099,11 +1097,11 @@ namespace Silver.Application
                         {
                             //compare database def's
 
-                            DatabaseDefinition databaseDefinition = supplierDBS.DatabaseDefinitions.Find(delegate (DatabaseDefinition p) { return p.Identifier == oleDB.Identifier; });
-                            DatabaseDefinition databaseDefinitionTemplate = new DatabaseDefinition(oleDB.Identifier, oleDB.ConnectionString, oleDB.OleDBType);
-                            if (!databaseDefinitionTemplate.LoadDefinition())
+                            DatabaseDefinition templateDatabaseDefinition = templateDatabases.DatabaseDefinitions.Find(delegate (DatabaseDefinition p) { return p.Identifier == oleDB.Identifier; });
+                            DatabaseDefinition solutionDatabaseDefinition = new DatabaseDefinition(oleDB.Identifier, oleDB.ConnectionString, oleDB.OleDBType);
+                            if (!solutionDatabaseDefinition.LoadDefinition())
                             {
-                                errors.AddRange(databaseDefinitionTemplate.Errors);
+                                errors.AddRange(solutionDatabaseDefinition.Errors);
                             }
 
                             if (this.errors.Count == 0)
@@ -1112,15 +1110,15 @@ namespace Silver.Application
                                 OleDbConnection upconn = new OleDbConnection(oleDB.ConnectionString);
                                 upconn.Open();
 
-                                if (databaseDefinition != null && databaseDefinitionTemplate != null)
+                                if (templateDatabaseDefinition != null && solutionDatabaseDefinition != null)
                                 {
                                     // compare definitions
-                                    upd.CompareDatabaseDefinition(databaseDefinition, databaseDefinitionTemplate);
+                                    upd.CompareDatabaseDefinition(templateDatabaseDefinition, solutionDatabaseDefinition);
                                     if (upd.Errors.Count == 0)
                                     {
                                         DatabaseUpdateExecuter due = new DatabaseUpdateExecuter(oleDB.ConnectionString, oleDB.OleDBType);
                                         // update database to templatedefinition
-                                        if (!due.UpdateDatabase(databaseDefinitionTemplate))
+                                        if (!due.UpdateDatabase(solutionDatabaseDefinition))
                                         {
                                             errors.AddRange(due.Errors);
                                         }
@@ -1260,22 +1258,22 @@ namespace Silver.Application
                     if (solutionConfig.SilverTranslationsIdentifier != templateTranslationIdentifier)
                     {
                         //SilverTranslationIdentifier
-                        XmlNode translationsIdetifierNode = appSolutionNode.SelectSingleNode("SilverTranslationsIdentifier");
+                        XmlNode translationsIdentifierNode = appSolutionNode.SelectSingleNode("SilverTranslationsIdentifier");
                         if (templateTranslationIdentifier != null && templateTranslationIdentifier.Length > 0)
                         {
-                            if (translationsIdetifierNode == null)
+                            if (translationsIdentifierNode == null)
                             {
-                                translationsIdetifierNode = appDoc.CreateElement("SilverTranslationsIdentifier");
-                                appSolutionNode.InsertAfter(translationsIdetifierNode, lastSolutionPropertyNode);
+                                translationsIdentifierNode = appDoc.CreateElement("SilverTranslationsIdentifier");
+                                appSolutionNode.InsertAfter(translationsIdentifierNode, lastSolutionPropertyNode);
                             }
-                            translationsIdetifierNode.InnerText = templateTranslationIdentifier;
-                            lastSolutionPropertyNode = translationsIdetifierNode;
+                            translationsIdentifierNode.InnerText = templateTranslationIdentifier;
+                            lastSolutionPropertyNode = translationsIdentifierNode;
                         }
                         else
                         {
-                            if (translationsIdetifierNode != null)
+                            if (translationsIdentifierNode != null)
                             {
-                                appSolutionNode.RemoveChild(translationsIdetifierNode);
+                                appSolutionNode.RemoveChild(translationsIdentifierNode);
                             }
                         }
                     }
@@ -1367,7 +1365,7 @@ namespace Silver.Application
             Guid orgTemplateID = Guid.Empty;
             Guid orgSourceTemplateID = Guid.Empty;
 
-            SilverSolutionController solutionControllerrectory = null;
+            SilverSolutionController solutionController = null;
             SilverBusinessEntity sbeSolution = null;
 
             errors.Clear();
@@ -1408,8 +1406,8 @@ namespace Silver.Application
             else
             {
 
-                solutionControllerrectory = ControllerFactory.SilverSolutionController;
-                sbeSolution = solutionControllerrectory.SearchEntity(orgSolutionName);
+                solutionController = ControllerFactory.SilverSolutionController;
+                sbeSolution = solutionController.SearchEntity(orgSolutionName);
                 if (sbeSolution == null)
                 {
                     errors.Add(new Error("The solution which should be renamed does not exist."));
@@ -1431,7 +1429,7 @@ namespace Silver.Application
                     }
 
                 }
-                SilverBusinessEntity sbeNewSolution = solutionControllerrectory.SearchEntity(newSolutionName);
+                SilverBusinessEntity sbeNewSolution = solutionController.SearchEntity(newSolutionName);
 
                 if (sbeNewSolution != null)
                 {
@@ -1440,7 +1438,7 @@ namespace Silver.Application
             }
             if (this.errors.Count > 0)
             {
-                foreach (Error err in (List<Error>)this.errors)
+                foreach (Error err in this.errors)
                     trace.AppendLine(err.Message);
                 trace.AppendLine("Prevalidation finished with errors");
             }
@@ -1666,7 +1664,7 @@ namespace Silver.Application
 
                     if (this.errors.Count > 0)
                     {
-                        foreach (Error err in (List<Error>)this.errors)
+                        foreach (Error err in this.errors)
                             trace.AppendLine(err.Message);
                         trace.AppendLine("Validation finished with errors");
                     }
@@ -1803,20 +1801,20 @@ namespace Silver.Application
                             trace.AppendLine("Rename solution in businessentity SilverSolution");
                             sbeSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONNAME).Value = newSolutionName;
                             sbeSolution.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_REALM).Value = newSolutionName;
-                            solutionControllerrectory.UpdateEntity(sbeSolution.Data);
+                            solutionController.UpdateEntity(sbeSolution.Data);
                         }
 
-                        Guid? consumerSolutionID = null;
+                        Guid? consumerAccessControllerID = null;
 
-                        // rename SilverAccesstController entity
+                        // rename SilverAccessController entity
                         if (errors.Count == 0)
                         {
                             trace.AppendLine("Rename solution in businessentity SilverAccessController");
-                            foreach (SilverBusinessEntity sbeAccessController in (List<SilverBusinessEntity>)accessControllerentities)
+                            foreach (SilverBusinessEntity sbeAccessController in accessControllerentities)
                             {
                                 if (sbeAccessController.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).ValueToString == AccessControllerFacadeConstants.ACCESSCONTROLLERTYPE_CONSUMERUSER)
                                 {
-                                    consumerSolutionID = (Guid?)sbeAccessController.Data.KeyProperty.Value;
+                                    consumerAccessControllerID = (Guid?)sbeAccessController.Data.KeyProperty.Value;
                                 }
                                 sbeAccessController.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_SOLUTION).Value = newSolutionName;
                                 silverAccessControllerController.UpdateEntity(sbeAccessController.Data);
@@ -1827,25 +1825,23 @@ namespace Silver.Application
                         if (errors.Count == 0)
                         {
                             trace.AppendLine("Rename solution in businessentity SilverUser");
-                            foreach (SilverBusinessEntity sbeUser in (List<SilverBusinessEntity>)basicSUentities)
+                            foreach (SilverBusinessEntity sbeUser in basicSUentities)
                             {
                                 sbeUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_SOLUTION).Value = newSolutionName;
-                                BusinessEntityProperty bep1 = sbeUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_USERNAME);
-                                BusinessEntityProperty bep2 = sbeUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_ACCESSCONTROLLERID);
-                                Guid? id1 = (Guid?)bep2.Value;
-                                Guid? id2 = (Guid?)consumerSolutionID;
-                                if (id1 == id2)
+                                BusinessEntityProperty userNameProperty = sbeUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_USERNAME);
+                                BusinessEntityProperty accessControllerIdProperty = sbeUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_BASICUSER_ACCESSCONTROLLERID);
+                                if ((Guid?)accessControllerIdProperty.Value == consumerAccessControllerID)
                                 {
-                                    if (bep1.ValueToString.StartsWith(orgSolutionName + "_"))
+                                    if (userNameProperty.ValueToString.StartsWith(orgSolutionName + "_"))
                                     {
-                                        bep1.Value = bep1.ValueToString.Replace(orgSolutionName + "_", newSolutionName + "_");
+                                        userNameProperty.Value = userNameProperty.ValueToString.Replace(orgSolutionName + "_", newSolutionName + "_");
                                     }
                                 }
                                 else
                                 {
-                                    if (bep1.ValueToString.StartsWith(orgSolutionName + "\\"))
+                                    if (userNameProperty.ValueToString.StartsWith(orgSolutionName + "\\"))
                                     {
-                                        bep1.Value = bep1.ValueToString.Replace(orgSolutionName + "\\", newSolutionName + "\\");
+                                        userNameProperty.Value = userNameProperty.ValueToString.Replace(orgSolutionName + "\\", newSolutionName + "\\");
                                     }
                                 }
                                 basicSilverUserController.UpdateEntity(sbeUser.Data);
@@ -1856,7 +1852,7 @@ namespace Silver.Application
                         if (this.errors.Count == 0)
                         {
                             trace.AppendLine("Rename solution in businessentity SilverPreference");
-                            foreach (SilverBusinessEntity sbePreference in (List<SilverBusinessEntity>)preferenceEntities)
+                            foreach (SilverBusinessEntity sbePreference in preferenceEntities)
                             {
                                 sbePreference.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PREFERENCES_SOLUTION).Value = newSolutionName;
                                 silverPreferenceController.UpdateEntity(sbePreference.Data);
@@ -1953,7 +1949,7 @@ namespace Silver.Application
                         {
                             string newConfigHash = Security.SecurityUtils.HashCode(solutionDoc);
                             trace.AppendLine("Update new configHash in businessentity SilverSolution");
-                            solutionControllerrectory.UpdateConfigHash(newSolutionName, newConfigHash);
+                            solutionController.UpdateConfigHash(newSolutionName, newConfigHash);
                         }
 
                         // rename scheduler file
@@ -1998,7 +1994,7 @@ namespace Silver.Application
 
                         if (this.errors.Count > 0)
                         {
-                            foreach (Error err in (List<Error>)this.errors)
+                            foreach (Error err in this.errors)
                                 trace.AppendLine(err.Message);
                             trace.AppendLine("Renaming finished with errors.");
                         }
@@ -2102,7 +2098,7 @@ namespace Silver.Application
             // delete
             if (this.errors.Count > 0)
             {
-                foreach (Error err in (List<Error>)this.errors)
+                foreach (Error err in this.errors)
                 {
                     LogLine(deleteLogDir, deleteLogFile, false, "Error: " + err.Message, false);
                 }
@@ -2119,7 +2115,7 @@ namespace Silver.Application
                 // if safe to delete, mark as deleted, which is recoverable
                 sbc.MarkForDeletion(solutionName);
                 LogLine(deleteLogDir, deleteLogFile, false, String.Format("Solution {0} is marked for deletion.", solutionName), false);
-                LogLine(deleteLogDir, deleteLogFile, false, String.Format("Deleting files from App_Data started."), false);
+                LogLine(deleteLogDir, deleteLogFile, false, "Deleting files from App_Data started.", false);
 
                 string solutionDir = Path.Combine(rootDirectory, "Xml", solutionName);
                 if (Directory.Exists(solutionDir))
@@ -2134,7 +2130,7 @@ namespace Silver.Application
                     }
                 }
 
-                LogLine(deleteLogDir, deleteLogFile, false, String.Format("Deleting files from App_Data finished."), false);
+                LogLine(deleteLogDir, deleteLogFile, false, "Deleting files from App_Data finished.", false);
 
                 string portalDir = Path.Combine(rootDirectory, "Portal", "Solutions", solutionName);
                 if (Directory.Exists(portalDir))
@@ -2153,11 +2149,10 @@ namespace Silver.Application
                 // get files from settings
                 string installDir = Path.Combine(rootDirectory, "Xml");
 
-                string[] filenames = null;
                 XmlDocument solutionDoc = new XmlDocument();
                 solutionDoc.Load(Path.Combine(installDir, solutionConfiguration.BusinessControllersConfigurationFile));
                 SilverSolutionSettings settings = new SilverSolutionSettings(solutionDoc.SelectSingleNode("SilverConfiguration/SolutionSettings"));
-                filenames = new string[] { settings.SolutionFileName, settings.CircleMenuFile, settings.SolutionFileName.Replace(".xml", ".lic") };
+                string[] filenames = new string[] { settings.SolutionFileName, settings.CircleMenuFile, settings.SolutionFileName.Replace(".xml", ".lic") };
                 foreach (string filename in filenames)
                 {
                     if (File.Exists(Path.Combine(installDir, filename)))
@@ -2285,8 +2280,8 @@ namespace Silver.Application
 
             if (solutionName.Length > 0)
             {
-                SilverSolutionController solutionControllerrectory = ControllerFactory.SilverSolutionController;
-                SilverBusinessEntity sbeSolution = solutionControllerrectory.SearchEntity(solutionName);
+                SilverSolutionController solutionController = ControllerFactory.SilverSolutionController;
+                SilverBusinessEntity sbeSolution = solutionController.SearchEntity(solutionName);
                 if (sbeSolution == null)
                 {
                     this.errors.Add(new Error("Solution does not exist: " + solutionName));
@@ -2294,8 +2289,8 @@ namespace Silver.Application
                 XmlDocument applicationDoc = new XmlDocument();
                 string appPath = Path.Combine(rootDirectory, "Xml", "SilverApplication.xml");
                 applicationDoc.Load(appPath);
-                XmlNode app = applicationDoc.DocumentElement.SelectSingleNode("Solutions/Solution[@name='" + solutionName + "']");
-                if (app != null)
+                XmlNode existingSolutionNode = applicationDoc.DocumentElement.SelectSingleNode("Solutions/Solution[@name='" + solutionName + "']");
+                if (existingSolutionNode != null)
                 {
                     this.errors.Add(new Error("Solution already exists on this server: " + solutionName));
                 }
@@ -2322,17 +2317,17 @@ namespace Silver.Application
             }
             else if (solutionName.Length > 0)
             {
-                SilverSolutionController solutionend = ControllerFactory.SilverSolutionController;
-                SilverBusinessEntity sbeSolution = solutionend.SearchEntity(solutionName);
+                SilverSolutionController solutionController = ControllerFactory.SilverSolutionController;
+                SilverBusinessEntity sbeSolution = solutionController.SearchEntity(solutionName);
                 if (sbeSolution == null)
                 {
                     this.errors.Add(new Error("Solution does not exist: " + solutionName));
                 }
-                XmlDocument xmlDocument = new XmlDocument();
-                string startDocument = Path.Combine(rootDirectory, "Xml", "SilverApplication.xml");
-                xmlDocument.Load(startDocument);
-                XmlNode app = xmlDocument.DocumentElement.SelectSingleNode("Solutions/Solution[@name='" + solutionName + "']");
-                if (app != null)
+                XmlDocument applicationDoc = new XmlDocument();
+                string appPath = Path.Combine(rootDirectory, "Xml", "SilverApplication.xml");
+                applicationDoc.Load(appPath);
+                XmlNode existingSolutionNode = applicationDoc.DocumentElement.SelectSingleNode("Solutions/Solution[@name='" + solutionName + "']");
+                if (existingSolutionNode != null)
                 {
                     this.errors.Add(new Error("Solution already exists on this server: " + solutionName));
                 }
@@ -2428,19 +2423,19 @@ namespace Silver.Application
                         // move missing themes to SilverThemes.xml
                         try
                         {
-                            XmlDocument recievedDoc = new XmlDocument();
-                            recievedDoc.Load(appThemesFile);
-                            XmlNode recievedSolutionNode = recievedDoc.DocumentElement;
-                            if (recievedSolutionNode != null)
+                            XmlDocument receivedDoc = new XmlDocument();
+                            receivedDoc.Load(appThemesFile);
+                            XmlNode receivedThemeNode = receivedDoc.DocumentElement;
+                            if (receivedThemeNode != null)
                             {
-                                XmlDocument themesfile = new XmlDocument();
-                                themesfile.Load(appThemesdata);
-                                XmlNode imported = themesfile.ImportNode(recievedSolutionNode, true);
-                                XmlNode r = themesfile.DocumentElement.SelectSingleNode("SilverTheme[@name='" + solutionName + "']");
-                                if (r != null)
-                                    themesfile.DocumentElement.RemoveChild(r);
-                                themesfile.DocumentElement.AppendChild(imported);
-                                themesfile.Save(appThemesdata);
+                                XmlDocument themesDoc = new XmlDocument();
+                                themesDoc.Load(appThemesdata);
+                                XmlNode imported = themesDoc.ImportNode(receivedThemeNode, true);
+                                XmlNode existingThemeNode = themesDoc.DocumentElement.SelectSingleNode("SilverTheme[@name='" + solutionName + "']");
+                                if (existingThemeNode != null)
+                                    themesDoc.DocumentElement.RemoveChild(existingThemeNode);
+                                themesDoc.DocumentElement.AppendChild(imported);
+                                themesDoc.Save(appThemesdata);
 
                                 this.silverApplication.Configuration.Themes.RemoveAll(delegate (SilverThemeConfiguration p) { return (p.Name == solutionName); });
                                 this.silverApplication.Configuration.Themes.Add(new SilverThemeConfiguration(imported));
@@ -2461,15 +2456,15 @@ namespace Silver.Application
 
                         try
                         {
-                            XmlDocument recievedDoc = new XmlDocument();
-                            recievedDoc.Load(solutionNodeFile);
-                            XmlNode recievedSolutionNode = recievedDoc.DocumentElement.SelectSingleNode("Solution");
-                            XmlNode imported = xmlDocument.ImportNode(recievedSolutionNode, true);
+                            XmlDocument receivedDoc = new XmlDocument();
+                            receivedDoc.Load(solutionNodeFile);
+                            XmlNode receivedSolutionNode = receivedDoc.DocumentElement.SelectSingleNode("Solution");
+                            XmlNode imported = applicationDoc.ImportNode(receivedSolutionNode, true);
                             if (imported != null)
                             {
-                                xmlDocument.DocumentElement.SelectSingleNode("Solutions").AppendChild(imported);
+                                applicationDoc.DocumentElement.SelectSingleNode("Solutions").AppendChild(imported);
                             }
-                            xmlDocument.Save(startDocument);
+                            applicationDoc.Save(appPath);
                             File.Delete(solutionNodeFile);
                         }
                         catch (Exception e)
@@ -2565,7 +2560,7 @@ namespace Silver.Application
             if (solution == null)
                 return result;
             SilverBusinessEntityList sbeAccessControllers = accessControllerFacade.GetSilverAccessControllers(solutionName);
-            foreach (SilverBusinessEntity sbeAccessController in (List<SilverBusinessEntity>)sbeAccessControllers)
+            foreach (SilverBusinessEntity sbeAccessController in sbeAccessControllers)
             {
                 string accessControllerID = sbeAccessController.Data.Properties.Find(delegate (BusinessEntityProperty p) { return (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERID); }).ValueToString;
                 string accessControllerType = sbeAccessController.Data.Properties.Find(delegate (BusinessEntityProperty p) { return (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE); }).ValueToString;
@@ -2718,7 +2713,7 @@ namespace Silver.Application
                     if (databaseName != "")
                         this.errors.Add(new Error(String.Format("Connection to database '{0}' failed.", databaseName)));
                     else
-                        this.errors.Add(new Error(String.Format("Connection to database failed.", new object[] { })));
+                        this.errors.Add(new Error("Connection to database failed."));
             }
             return result;
         }
@@ -2800,11 +2795,11 @@ namespace Silver.Application
                                     OleDbConnection dbc = new OleDbConnection(oleDBConnectionString);
                                     try
                                     {
-                                        int rw = 0;
+                                        int userCount = 0;
                                         passed = false;
                                         dbc.Open();
                                         // check if there is a single user
-                                        SilverQueryBuilder query = new SilverQueryBuilder("MSSQLSERVER", true);
+                                        SilverQueryBuilder query = new SilverQueryBuilder(OLEDBTYPES.MSSQLSERVER, true);
                                         query.AppendFrom(query.SQLNameQualifier.QualifyTableName(dataTableSchema, dataTableName));
                                         DataSet ds = new DataSet();
                                         System.Data.OleDb.OleDbDataAdapter adapter = new System.Data.OleDb.OleDbDataAdapter(query.SQL, dbc);
@@ -2813,14 +2808,14 @@ namespace Silver.Application
                                         {
                                             object val = ds.Tables[0].Rows[0][0];
                                             if (val != DBNull.Value && val != null)
-                                                rw = (int)val;
+                                                userCount = (int)val;
                                         }
 
-                                        if (rw == 1)
+                                        if (userCount == 1)
                                         {
                                             // read the key of the first user
 
-                                            query = new SilverQueryBuilder("MSSQLSERVER");
+                                            query = new SilverQueryBuilder(OLEDBTYPES.MSSQLSERVER);
                                             query.AppendSelect(query.SQLNameQualifier.QualifyColumnName(dataColumnName));
                                             query.AppendFrom(query.SQLNameQualifier.QualifyTableName(dataTableSchema, dataTableName));
 
@@ -2899,7 +2894,7 @@ namespace Silver.Application
                 SilverBusinessController sbc = silverSolution.ConfigurationManager.ControllerCache.Controller(businessController, silverSolution.ConfigurationManager.ConfigurationFile, silverApplication.Configuration.ApplicationDocument, securityProperties, silverSolution.TranslationsCache, silverSolution.Configuration, silverApplication.AccessControllerCache, null, null);
                 if (sbc != null)
                 {
-                    foreach (SilverBusinessEntity sbeUser in (List<SilverBusinessEntity>)sbelUsers)
+                    foreach (SilverBusinessEntity sbeUser in sbelUsers)
                     {
                         string userCheckProperty = sbeUser.Data.Properties.Find(delegate (BusinessEntityProperty p) { return (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_EMAIL); }).ValueToString;
                         sbc.MainBusinessEntity.MakeSearchEntity();
@@ -3014,8 +3009,7 @@ namespace Silver.Application
         {
             get
             {
-                SilverCentralControllerFactory controller = new SilverCentralControllerFactory(this.accessControllerFacade);
-                return controller;
+                return new SilverCentralControllerFactory(this.accessControllerFacade);
             }
         }
 
