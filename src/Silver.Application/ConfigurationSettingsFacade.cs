@@ -138,18 +138,18 @@ namespace Silver.Application
 
       if (solutionEntity != null)
       {
-        Silver.BusinessControllers.SilverSolutionController sbc = new Silver.BusinessControllers.SilverSolutionController(this.accessControllerFacade);
-        sbc.UpdateEntity(solutionEntity.Data);
+        Silver.BusinessControllers.SilverSolutionController solutionController = new Silver.BusinessControllers.SilverSolutionController(this.accessControllerFacade);
+        solutionController.UpdateEntity(solutionEntity.Data);
       }
       if (internalAccessControllerEntity != null)
       {
-        Silver.BusinessControllers.SilverAccessControllerController sbc = new Silver.BusinessControllers.SilverAccessControllerController(this.accessControllerFacade);
-        sbc.UpdateEntity(internalAccessControllerEntity.Data);
+        Silver.BusinessControllers.SilverAccessControllerController accessControllerController = new Silver.BusinessControllers.SilverAccessControllerController(this.accessControllerFacade);
+        accessControllerController.UpdateEntity(internalAccessControllerEntity.Data);
       }
       if (externalAccessControllerEntity != null)
       {
-        Silver.BusinessControllers.SilverAccessControllerController sbc = new Silver.BusinessControllers.SilverAccessControllerController(this.accessControllerFacade);
-        sbc.UpdateEntity(externalAccessControllerEntity.Data);
+        Silver.BusinessControllers.SilverAccessControllerController accessControllerController = new Silver.BusinessControllers.SilverAccessControllerController(this.accessControllerFacade);
+        accessControllerController.UpdateEntity(externalAccessControllerEntity.Data);
       }
     }
 

@@ -117,8 +117,8 @@ namespace Silver.Application
                     string sql = sb.SQL;
                     OleDbCommand cm = new OleDbCommand(sql, conn);
                     cm.Connection.Open();
-                    string val = cm.ExecuteScalar().ToString();
-                    if (val == "0")
+                    string tableCount = cm.ExecuteScalar().ToString();
+                    if (tableCount == "0")
                     {
                         string command = "";
                         string key = "";
@@ -194,7 +194,7 @@ namespace Silver.Application
                         cm.CommandText = "truncate table " + sq.QualifyTableName(targetEntity);
                         cm.ExecuteNonQuery();
                         List<ExactOnlineProperty> targetProperties = GetPropertyInfo(sq.QualifyTableName(targetEntity), oleDBDomain);
-                        List<string> cmd = new List<string>();
+                        List<string> columnDefinitions = new List<string>();
                         foreach (ExactOnlineProperty sourceProperty in entityType.Properties)
                         {
                             ExactOnlineProperty targetProperty = targetProperties.Find(p => p.Name == sourceProperty.Name);
@@ -206,16 +206,16 @@ namespace Silver.Application
                                     def += " NULL ";
                                 else
                                     def += " NOT NULL ";
-                                cmd.Add(def);
+                                columnDefinitions.Add(def);
                             }
                         }
                         if (!(targetProperties.Exists(p => p.Name == "SilverSyncDate")))
                         {
-                            cmd.Add("SilverSyncDate datetime NOT NULL");
+                            columnDefinitions.Add("SilverSyncDate datetime NOT NULL");
                         }
-                        if (cmd.Count > 0)
+                        if (columnDefinitions.Count > 0)
                         {
-                            cm.CommandText = "ALTER TABLE " + sq.QualifyTableName(targetEntity) + " ADD " + string.Join(", ", cmd);
+                            cm.CommandText = "ALTER TABLE " + sq.QualifyTableName(targetEntity) + " ADD " + string.Join(", ", columnDefinitions);
                             cm.ExecuteNonQuery();
                         }
                     }
@@ -240,7 +240,6 @@ namespace Silver.Application
                         {
                             object propertyValue = row[property.Name];
                             string silverDataType = GetSilverDataType(property.Type);
-                            string propertyType = propertyValue.GetType().FullName;
                             if (propertyValue != null && propertyValue != DBNull.Value && silverDataType != null)
                             {
                                 switch (property.Type)
@@ -356,8 +355,7 @@ namespace Silver.Application
                     {
                         // Url bouwen
                         string rootUrl = odataDomain.ServiceRootURL;
-                        string path = serviceName;
-                        SilverUriBuilder uriBuilder = new SilverUriBuilder(new Uri(new Uri(rootUrl), path));
+                        SilverUriBuilder uriBuilder = new SilverUriBuilder(new Uri(new Uri(rootUrl), serviceName));
                         if (selectList != null && selectList.Length > 0)
                             uriBuilder.Parameters.Add("$select", selectList);
                         if (filterList != null && filterList.Length > 0)
@@ -369,7 +367,7 @@ namespace Silver.Application
                         // Data uit service opvragen
                         List<Dictionary<string, object>> lst = null;
                         ODataWebClientService webService = new ODataWebClientService(ut, webClientExceptionHandler);
-                        lst = webService.ReadJson(uriBuilder.ToUri());
+                        lst = webService.ReadJson(serviceUrl);
 
                         if (lst != null)
                         {
@@ -522,7 +520,6 @@ namespace Silver.Application
             List<ExactOnlineProperty> lst = new List<ExactOnlineProperty>();
             OleDbConnection cnDB = new OleDbConnection();
             OleDbCommand cmd = new OleDbCommand();
-            DataTable dt = new DataTable();
 
             cnDB.ConnectionString = domainOleDB.ConnectionString;
             cnDB.Open();

@@ -117,13 +117,13 @@ namespace Silver.Application
 
             try
             {
-                string encriptionKey = SecurityUtils.GenerateKey(resetGuid, 1);
-                Guid userID = Guid.Parse(SecurityUtils.Decrypt(userKeyID, encriptionKey));
+                string encryptionKey = SecurityUtils.GenerateKey(resetGuid, 1);
+                Guid userID = Guid.Parse(SecurityUtils.Decrypt(userKeyID, encryptionKey));
 
-                userName = SecurityUtils.Decrypt(userName, encriptionKey);
+                userName = SecurityUtils.Decrypt(userName, encryptionKey);
 
-                emailAddress = SecurityUtils.Decrypt(emailAddress, encriptionKey);
-                solutionName = SecurityUtils.Decrypt(solutionName, encriptionKey);
+                emailAddress = SecurityUtils.Decrypt(emailAddress, encryptionKey);
+                solutionName = SecurityUtils.Decrypt(solutionName, encryptionKey);
 
                 SilverSolutionConfiguration solutionConfiguration = applicationConfiguration.Solutions.Find(p => p.Name == solutionName);
 
@@ -147,17 +147,17 @@ namespace Silver.Application
                 {
                     if (this.applicationConfiguration.SilverUserManagement.SmtpServerAddress.Length > 0)
                     {
-                        SilverUserManagement user = this.applicationConfiguration.SilverUserManagement;
+                        SilverUserManagement userManagement = this.applicationConfiguration.SilverUserManagement;
 
-                        using MailMessage mailMessage = new MailMessage(user.MailFromAddress, emailAddress);
+                        using MailMessage mailMessage = new MailMessage(userManagement.MailFromAddress, emailAddress);
 
                         mailMessage.Subject = "Reset password";
                         mailMessage.Body = this.ResetPasswordMessageBody(userID, resetGuid, userName, solutionName, userHostAdress);
                         mailMessage.IsBodyHtml = true;
 
-                        using SmtpClient smtpClient = new SmtpClient(user.SmtpServerAddress, user.SmtpServerPort);
-                        smtpClient.EnableSsl = user.EnableSSL;
-                        smtpClient.Credentials = new NetworkCredential(user.SmtpServerUsername, user.SmtpServerPassword, user.SmtpServerUserDomain);
+                        using SmtpClient smtpClient = new SmtpClient(userManagement.SmtpServerAddress, userManagement.SmtpServerPort);
+                        smtpClient.EnableSsl = userManagement.EnableSSL;
+                        smtpClient.Credentials = new NetworkCredential(userManagement.SmtpServerUsername, userManagement.SmtpServerPassword, userManagement.SmtpServerUserDomain);
 
                         smtpClient.Send(mailMessage);
 
@@ -524,13 +524,13 @@ namespace Silver.Application
         {
             VerificationResult verificationResult = VerificationResult.NotFound;
 
-            foreach (var task in userSession.CurrentUserVerifications)
+            foreach (var factor in userSession.CurrentUserVerifications)
             {
-                if (task is VerificationSMS && (verificationData is VerificationSMSData) == true)
+                if (factor is VerificationSMS && (verificationData is VerificationSMSData) == true)
                 {
-                    if (task.Identifier == verificationData.Identifier)
+                    if (factor.Identifier == verificationData.Identifier)
                     {
-                        VerificationSMS verify = (VerificationSMS)task;
+                        VerificationSMS verify = (VerificationSMS)factor;
                         VerificationSMSData data = (VerificationSMSData)verificationData;
 
                         return verify.Verify(data);
