@@ -256,7 +256,7 @@ namespace Silver.Application
         }
 
 
-        private string revalue(string str, string target, string source)
+        private string Recrypt(string str, string target, string source)
         {
             string result = str;
             if (str.Length > 0)
